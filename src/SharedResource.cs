@@ -1,0 +1,6 @@
+/*
+ * Declares an empty public class with no members in the root namespace.
+ */
+namespace CompetitionManager;
+
+public class SharedResource;
