@@ -11,6 +11,7 @@ using CompetitionManager;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Components.Web;
 using CompetitionManager.Data;
+using CompetitionManager.Services;
 
 namespace CompetitionManager.Components.Pages;
 

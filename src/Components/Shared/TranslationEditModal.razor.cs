@@ -8,6 +8,7 @@
  */
 using System.Linq.Expressions;
 using CompetitionManager.Data;
+using CompetitionManager.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,0 +1,38 @@
+using System.Net;
+using Microsoft.AspNetCore.Mvc.Testing;
+
+namespace CompetitionManager.Tests;
+
+public class StartupTests
+{
+    [Fact]
+    public async Task App_answers_health_sends_to_setup_and_then_renders_the_login()
+    {
+        using var app = new TestApp();
+        var client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        Assert.Equal("CompetitionManager", await client.GetStringAsync("/api/health"));
+
+        var home = await client.GetAsync("/");
+        Assert.Equal(HttpStatusCode.Redirect, home.StatusCode);
+        Assert.Equal("/setup", home.Headers.Location?.OriginalString);
+
+        await app.SetUpAsync();
+        var login = await client.GetAsync("/Account/Login");
+        Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+        Assert.Contains("Input.Password", await login.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/not-found")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Culture_endpoint_sets_the_cookie_and_returns_to_the_page()
+    {
+        using var app = new TestApp();
+        var client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        var response = await client.GetAsync("/culture/set?culture=cs&returnUrl=scores");
+
+        Assert.Equal("/scores", response.Headers.Location?.OriginalString);
+        Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.Contains("c%3Dcs%7Cuic%3Dcs"));
+    }
+}

@@ -1,0 +1,60 @@
+using CompetitionManager.Data;
+using CompetitionManager.Setup;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CompetitionManager.Tests;
+
+/// <summary>The program as it starts, on a database file of its own that is deleted afterwards.</summary>
+public sealed class TestApp : WebApplicationFactory<Program>
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("cm-tests-").FullName;
+    private readonly Dictionary<string, string?> settings;
+
+    public TestApp(Dictionary<string, string?>? settings = null)
+    {
+        this.settings = settings ?? [];
+        this.settings.TryAdd("SmtpSettings:Enabled", "false");
+    }
+
+    public string DatabaseFile => Path.Combine(folder, "competition.db");
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("ConnectionStrings:CompetitionDatabase", $"Data Source={DatabaseFile}");
+        foreach (var (key, value) in settings)
+        {
+            builder.UseSetting(key, value);
+        }
+    }
+
+    public T Get<T>() where T : notnull => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
+
+    public CompetitionDbContext Db() => Services.GetRequiredService<IDbContextFactory<CompetitionDbContext>>().CreateDbContext();
+
+    /// <summary>Runs the first-run setup: an admin and a competition with the Standard category.</summary>
+    public async Task<(ApplicationUser Admin, Competition Competition)> SetUpAsync(params int[] definitionIds)
+    {
+        using var scope = Services.CreateScope();
+        var (errors, admin) = await scope.ServiceProvider.GetRequiredService<SetupService>().CompleteAsync(new SetupRequest
+        {
+            Email = "admin@example.com",
+            Password = "Secret1!",
+            CompetitionName = "Spring Cup",
+            DisciplineDefinitionIds = [.. definitionIds],
+        });
+        Assert.Empty(errors);
+        await using var db = Db();
+        return (admin!, await db.Competitions.SingleAsync());
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        SqliteConnection.ClearAllPools();
+        if (Directory.Exists(folder)) Directory.Delete(folder, recursive: true);
+    }
+}
