@@ -51,6 +51,35 @@ public sealed class TestApp : WebApplicationFactory<Program>
         return (admin!, await db.Competitions.SingleAsync());
     }
 
+    /// <summary>Registers a new thrower in the competition's first category.</summary>
+    public async Task<CompetitionThrower> RegisterAsync(int competitionId, string name, string nationality = "CZ", Gender? gender = Gender.Male, string? email = null)
+    {
+        await using var db = Db();
+        var category = await db.Categories.FirstAsync(c => c.CompetitionId == competitionId);
+        var entry = new CompetitionThrower
+        {
+            CompetitionId = competitionId,
+            CategoryId = category.Id,
+            Thrower = new Thrower { Name = name, Surname = "Test", Nationality = nationality, Gender = gender, Email = email },
+        };
+        await Get<CompetitionThrowerService>().AddAsync(entry);
+        return entry;
+    }
+
+    /// <summary>Adds a catalog definition and its discipline to the competition.</summary>
+    public async Task<Discipline> AddDisciplineAsync(int competitionId, string name, bool positions = false, bool byGender = false)
+    {
+        var catalog = Get<DisciplineCatalogService>();
+        var group = new DisciplineGroup { Name = "Knives" };
+        await catalog.SaveGroupAsync(group);
+        var groupId = (await catalog.GetGroupsAsync()).First(g => g.Name == "Knives").Id;
+        var definition = new DisciplineDefinition { Name = name, DisciplineGroupId = groupId, HasPositionsInsteadPoints = positions, IsDividedByGender = byGender };
+        await catalog.SaveDefinitionAsync(definition);
+        var discipline = new Discipline { Name = name, CompetitionId = competitionId, DisciplineDefinitionId = definition.Id, HasPositionsInsteadPoints = positions, IsDividedByGender = byGender };
+        await Get<DisciplineService>().AddDisciplineAsync(discipline);
+        return discipline;
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
