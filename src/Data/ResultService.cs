@@ -158,7 +158,7 @@ public class ResultService(IDbContextFactory<CompetitionDbContext> dbFactory, Co
     {
         var board = await GetResultBoardAsync(competitionId);
         await using var db = await dbFactory.CreateDbContextAsync();
-        var nationalities = await db.CompetitionThrowers.AsNoTracking()
+        var nationalities = await db.CompetitionThrowers.AsNoTracking().Include(e => e.Thrower)
             .Where(e => e.CompetitionId == competitionId)
             .ToDictionaryAsync(e => e.Id, e => e.Thrower!.Nationality);
 
