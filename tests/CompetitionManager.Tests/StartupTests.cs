@@ -1,4 +1,7 @@
 using System.Net;
+using System.Text.RegularExpressions;
+using CompetitionManager.Data;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace CompetitionManager.Tests;
@@ -34,5 +37,32 @@ public class StartupTests
 
         Assert.Equal("/scores", response.Headers.Location?.OriginalString);
         Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.Contains("c%3Dcs%7Cuic%3Dcs"));
+    }
+
+    [Fact]
+    public async Task Account_signs_in_with_its_user_name_and_refuses_a_wrong_password()
+    {
+        using var app = new TestApp();
+        await app.SetUpAsync();
+        await app.Get<UserManager<ApplicationUser>>().CreateAsync(new ApplicationUser { UserName = "mgr", Email = "mgr@example.com" }, "Manager1!");
+        var client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        async Task<HttpResponseMessage> SignInAsync(string password)
+        {
+            var form = await client.GetStringAsync("/Account/Login");
+            var token = Regex.Match(form, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
+            return await client.PostAsync("/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["_handler"] = "login",
+                ["__RequestVerificationToken"] = token,
+                ["Input.UserName"] = "mgr",
+                ["Input.Password"] = password,
+            }));
+        }
+
+        Assert.Contains("Invalid sign-in attempt.", await (await SignInAsync("Wrong1!")).Content.ReadAsStringAsync());
+        var signedIn = await SignInAsync("Manager1!");
+        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+        Assert.Contains(signedIn.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AspNetCore.Identity.Application="));
     }
 }
