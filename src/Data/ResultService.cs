@@ -92,7 +92,7 @@ public class ResultService(IDbContextFactory<CompetitionDbContext> dbFactory, Co
         await notifier.NotifyCompetitionChangedAsync();
     }
 
-    /// <summary>The competition's totals, one per entry.</summary>
+    /// <summary>The competition's totals, one per entry that has points.</summary>
     public async Task<List<ResultDto>> GetResultsTotalAsync(int competitionId) =>
         (await GetResultBoardAsync(competitionId)).AllTotals;
 
@@ -146,7 +146,8 @@ public class ResultService(IDbContextFactory<CompetitionDbContext> dbFactory, Co
                 return Row(e, 0, own.Any(r => r.Points != null) ? own.Sum(r => r.PointsAward ?? 0) : null, null);
             }).ToList();
             Rank(list, (a, b) => Nullable.Compare(b.Points, a.Points));
-            totals.AddRange(list);
+            // An entry without any points has no total.
+            totals.AddRange(list.Where(r => r.Points != null));
         }
 
         var genders = entries.Select(e => (ClassId: e.CategoryId, e.Thrower?.Gender)).Distinct().ToList();

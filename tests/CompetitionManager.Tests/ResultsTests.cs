@@ -28,7 +28,8 @@ public class ResultsTests
         Assert.Equal([true, true, false, false], rows.Select(r => r.IsTieForMedal));
         Assert.Equal([3d, 3d, 1d, -10d], rows.Select(r => r.PointsAward));
         Assert.Equal(["rank-tie", "rank-tie", "rank-3", "rank-missing"], rows.Select(r => r.RankClass));
-        Assert.Equal([3d, 3d, 1d, null], board.AllTotals.Select(r => r.Points));
+        Assert.Equal([3d, 3d, 1d], board.AllTotals.Select(r => r.Points));
+        Assert.DoesNotContain(board.AllTotals, r => r.CompetitionThrowerId == dan.Id);
     }
 
     [Fact]

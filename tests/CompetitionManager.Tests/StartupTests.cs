@@ -32,11 +32,16 @@ public class StartupTests
     {
         using var app = new TestApp();
         var client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        // English shows the key itself.
+        Assert.Contains("Finish setup", await client.GetStringAsync("/setup"));
 
         var response = await client.GetAsync("/culture/set?culture=cs&returnUrl=scores");
 
         Assert.Equal("/scores", response.Headers.Location?.OriginalString);
         Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.Contains("c%3Dcs%7Cuic%3Dcs"));
+        var czech = WebUtility.HtmlDecode(await client.GetStringAsync("/setup"));
+        Assert.Contains("Dokončit nastavení", czech);
+        Assert.DoesNotContain("Finish setup", czech);
     }
 
     [Fact]
