@@ -460,7 +460,7 @@ public class CompetitionThrowerService
                 return;
             }
 
-            var mailMessage = new MailMessage
+            using var mailMessage = new MailMessage
             {
                 From = new MailAddress(fromEmail),
                 Subject = subject,

@@ -1,3 +1,5 @@
+using Bunit;
+using CompetitionManager.Components.Shared;
 using CompetitionManager.Data;
 using Microsoft.EntityFrameworkCore;
 
@@ -42,6 +44,30 @@ public class CatalogTests
 
         await disciplines.DeleteDisciplineAsync(discipline.Id);
         Assert.Empty(await disciplines.GetAllDisciplinesAsync(competition.Id));
+    }
+
+    [Fact]
+    public async Task New_catalog_entry_saved_again_after_a_taken_name_makes_one_Other_group()
+    {
+        using var app = new TestApp();
+        var (_, competition) = await app.SetUpAsync();
+        await app.AddDisciplineAsync(competition.Id, "Axe 4 m");
+        using var components = app.Components();
+        var modal = components.Render<DisciplineEditModal>();
+        await modal.InvokeAsync(() => modal.Instance.Open(new Discipline { CompetitionId = competition.Id }));
+
+        modal.Find("#discipline-definition").Change("0");
+        modal.Find("#discipline-group").Change("0");
+        modal.Find("#discipline-name").Change("Axe 4 m");
+        await modal.Find("form").SubmitAsync();
+        Assert.NotNull(modal.Find("[data-testid=discipline-error]"));
+        modal.Find("#discipline-name").Change("Axe 5 m");
+        await modal.Find("form").SubmitAsync();
+
+        Assert.False(modal.Instance.IsOpen);
+        var groups = await app.Get<DisciplineCatalogService>().GetGroupsAsync();
+        Assert.Equal(["Axe 5 m"], groups.Single(g => g.Name == "Other").Definitions.Select(d => d.Name));
+        Assert.Equal(2, groups.Count);
     }
 
     [Fact]

@@ -1,4 +1,6 @@
 using System.Security.Claims;
+using Bunit;
+using CompetitionManager.Components.Pages;
 using CompetitionManager.Data;
 using CompetitionManager.Setup;
 using Microsoft.AspNetCore.Identity;
@@ -81,6 +83,32 @@ public class CompetitionTests
         await service.DeleteCompetitionAsync(hidden.Id);
         Assert.Null(await service.GetCompetitionByIdAsync(hidden.Id));
         Assert.Equal(5, changes);
+    }
+
+    [Fact]
+    public async Task Account_added_by_a_manager_manages_the_competition_and_stays_in_the_list()
+    {
+        using var app = new TestApp();
+        var (_, competition) = await app.SetUpAsync();
+        var users = app.Get<UserManager<ApplicationUser>>();
+        var manager = new ApplicationUser { UserName = "m@example.com", Email = "m@example.com" };
+        await users.CreateAsync(manager, "Secret1!");
+        await users.AddToRoleAsync(manager, "Manager");
+        await app.Get<CompetitionService>().AssignManagerToCompetitionAsync(manager.Id, competition.Id);
+        using var components = app.Components();
+        components.AddAuthorization().SetAuthorized("m@example.com").SetRoles("Manager");
+        components.Services.GetRequiredService<CompetitionStateService>().SelectedCompetitionId = competition.Id;
+        var page = components.Render<Administration>();
+
+        page.FindAll("button").Single(b => b.TextContent.Contains("Add User")).Click();
+        page.Find("#user-name").Change("helper@example.com");
+        page.Find("#user-email").Change("helper@example.com");
+        page.Find("#user-password").Change("Secret1!");
+        await page.Find("form").SubmitAsync();
+
+        page.WaitForAssertion(() => Assert.Contains("helper@example.com", page.Find("[data-testid=users-table]").TextContent));
+        var helper = (await users.FindByNameAsync("helper@example.com"))!;
+        Assert.Equal([competition.Id], (await app.Get<CompetitionService>().GetCompetitionsForManagerAsync(helper.Id)).Select(c => c.Id));
     }
 
     [Fact]

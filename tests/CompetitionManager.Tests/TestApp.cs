@@ -1,3 +1,4 @@
+using Bunit;
 using CompetitionManager.Data;
 using CompetitionManager.Setup;
 using Microsoft.AspNetCore.Hosting;
@@ -78,6 +79,15 @@ public sealed class TestApp : WebApplicationFactory<Program>
         var discipline = new Discipline { Name = name, CompetitionId = competitionId, DisciplineDefinitionId = definition.Id, HasPositionsInsteadPoints = positions, IsDividedByGender = byGender };
         await Get<DisciplineService>().AddDisciplineAsync(discipline);
         return discipline;
+    }
+
+    /// <summary>Renders components as a circuit does, on the program's services; script calls answer nothing.</summary>
+    public BunitContext Components()
+    {
+        var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddFallbackServiceProvider(Services.CreateScope().ServiceProvider);
+        return context;
     }
 
     protected override void Dispose(bool disposing)

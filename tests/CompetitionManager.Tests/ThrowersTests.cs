@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Bunit;
+using CompetitionManager.Components.Shared;
 using CompetitionManager.Data;
 using CompetitionManager.Services;
 
@@ -69,6 +71,50 @@ public class ThrowersTests
         Assert.Contains("=?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Registrace do soutěže")), czech);
         Assert.Contains("=0AJmeno: Ja", czech);
         Assert.Contains("Subject: Registration for competition", smtp.Messages[1]);
+    }
+
+    [Fact]
+    public async Task Edit_of_an_entry_removed_meanwhile_keeps_the_form_open_with_the_error()
+    {
+        using var app = new TestApp();
+        var (_, competition) = await app.SetUpAsync();
+        var entries = app.Get<CompetitionThrowerService>();
+        var anna = await app.RegisterAsync(competition.Id, "Anna");
+        using var components = app.Components();
+        var submitted = false;
+        var modal = components.Render<ThrowerEditModal>(p => p.Add(m => m.OnFormSubmit, () => submitted = true));
+        await modal.InvokeAsync(async () => await modal.Instance.Open((await entries.GetByIdAsync(anna.Id))!));
+
+        await entries.DeleteAsync(anna.Id);
+        await modal.Find("form").SubmitAsync();
+
+        Assert.False(submitted);
+        Assert.True(modal.Instance.IsOpen);
+        Assert.Contains("The operation failed", modal.Find(".alert-danger").TextContent);
+    }
+
+    [Fact]
+    public async Task Confirmation_answers_a_follow_up_question_and_one_that_was_replaced()
+    {
+        using var app = new TestApp();
+        using var components = app.Components();
+        var dialog = components.Render<ConfirmationDialog>();
+
+        // As the throwers list sends an e-mail: the question, then at once the notice.
+        var sending = dialog.InvokeAsync(async () =>
+            await dialog.Instance.ShowAsync("Confirmation", "Send the e-mail?", "Yes", "Cancel")
+            && await dialog.Instance.ShowAsync("Information", "E-mail sent."));
+        dialog.Find("[data-testid=confirm-ok]").Click();
+        dialog.WaitForAssertion(() => Assert.Equal("E-mail sent.", dialog.Find("[data-testid=confirm-message]").TextContent));
+        dialog.Find("[data-testid=confirm-ok]").Click();
+        Assert.True(await sending.WaitAsync(TimeSpan.FromSeconds(5)));
+
+        // A second question, e.g. after a double click, answers the first one no.
+        var replaced = dialog.InvokeAsync(() => dialog.Instance.ShowAsync("Confirmation", "Delete?", "Yes", "Cancel"));
+        var asked = dialog.InvokeAsync(() => dialog.Instance.ShowAsync("Confirmation", "Delete?", "Yes", "Cancel"));
+        Assert.False(await replaced.WaitAsync(TimeSpan.FromSeconds(5)));
+        dialog.Find("[data-testid=confirm-ok]").Click();
+        Assert.True(await asked.WaitAsync(TimeSpan.FromSeconds(5)));
     }
 
     [Fact]

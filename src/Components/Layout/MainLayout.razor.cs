@@ -40,9 +40,13 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
         int id = CompetitionState.SelectedCompetitionId;
         // An id of 0 means no competition is selected, which yields null so the header shows its
         // default title.
-        competitionName = id == 0
+        var name = id == 0
             ? null
             : (await CompetitionService.GetCompetitionByIdAsync(id))?.Name;
+        // A lookup for a competition that is no longer selected is dropped, so a slower older one
+        // cannot overwrite the newer name.
+        if (id == CompetitionState.SelectedCompetitionId)
+            competitionName = name;
     }
 
     private void OnCompetitionChanged()

@@ -425,7 +425,12 @@ namespace CompetitionManager.Components.Pages
                         return;
                     }
                     fUser.Email = objUser.Email;
-                    await _UserManager.UpdateAsync(fUser);
+                    var updateResult = await _UserManager.UpdateAsync(fUser);
+                    if (!updateResult.Succeeded)
+                    {
+                        strError = updateResult.Errors.FirstOrDefault()?.Description ?? "User update failed.";
+                        return;
+                    }
                     if (!string.IsNullOrEmpty(password))
                     {
                         var token = await _UserManager.GeneratePasswordResetTokenAsync(fUser);
@@ -457,7 +462,7 @@ namespace CompetitionManager.Components.Pages
                     }
                     if (!string.IsNullOrEmpty(CurrentUserRole))
                         await _UserManager.AddToRoleAsync(fUser, CurrentUserRole!);
-                    if (CurrentUser.IsInRole(ADMINISTRATION_ROLE))
+                    if (CurrentUser.IsInRole(ADMINISTRATION_ROLE) || CurrentUser.IsInRole(MANAGER_ROLE))
                         await CompetitionService.AssignManagerToCompetitionAsync(fUser.Id, CompetitionState.SelectedCompetitionId);
                 }
                 ShowPopup = false;
@@ -471,7 +476,7 @@ namespace CompetitionManager.Components.Pages
         // Editace uzivatele
         async Task EditUser(ApplicationUser _ApplicationUser)
         {
-            objUser = _ApplicationUser;
+            objUser = new ApplicationUser { Id = _ApplicationUser.Id, UserName = _ApplicationUser.UserName, Email = _ApplicationUser.Email };
             password = "";
             strError = "";
             var user = await _UserManager.FindByIdAsync(objUser.Id);

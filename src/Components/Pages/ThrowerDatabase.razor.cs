@@ -753,8 +753,12 @@ public class ThrowerDatabase : ComponentBase
         }
         else
         {
-            // List mode uses the current search text, which is empty on first load.
-            throwers = await ThrowerService.SearchAsync(search);
+            // List mode uses the current search text, which is empty on first load. A search whose
+            // text has changed meanwhile is dropped, so a slower older one cannot replace the list.
+            var text = search;
+            var found = await ThrowerService.SearchAsync(text);
+            if (text == search)
+                throwers = found;
         }
         // Set after either branch has finished, so RenderDetail can now treat a null detail as
         // "not found".

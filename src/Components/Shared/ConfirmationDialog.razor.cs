@@ -90,8 +90,11 @@ public class ConfirmationDialog : ComponentBase
         // one, the dialog shows just the confirm button, though closing the modal through OnClose
         // still answers false.
         ShowCancelButton = !string.IsNullOrWhiteSpace(cancelText);
-        // A new source is made for each call, so each call gets its own task.
-        _completionSource = new TaskCompletionSource<bool>();
+        // A dialog still waiting is answered false before it is replaced, so its caller goes on.
+        _completionSource?.TrySetResult(false);
+        // A new source is made for each call, so each call gets its own task. Its continuations
+        // run after the close has cleared the field, so a caller may open the next dialog at once.
+        _completionSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         IsOpen = true;
         // ShowAsync can be called from outside this component's render cycle, so the re-render is
         // queued through InvokeAsync on the component's dispatcher.

@@ -410,10 +410,12 @@ public class DisciplineEditModal : ComponentBase
             if (selectedGroupId == 0)
             {
                 // The group is saved first, and its Id is read back after the save to link the
-                // definition.
+                // definition. It becomes the chosen group, so a retry after a refused name files
+                // the entry under it instead of creating "Other" again.
                 var group = new DisciplineGroup { Name = "Other", SortOrder = 1000 };
                 await CatalogService.SaveGroupAsync(group);
-                definition.DisciplineGroupId = group.Id;
+                groups.Add(group);
+                definition.DisciplineGroupId = selectedGroupId = group.Id;
             }
 
             // A false result means a definition with this name already exists; the dialog stays

@@ -935,17 +935,19 @@ public class ThrowerEditModal : ComponentBase
         saving = true;
         errorMessage = null;
 
+        // An Id of 0 means the entry has never been saved, so it is added, and IsRegistration is
+        // passed along.
+        var adding = _entry.Id == 0;
         try
         {
-            // An Id of 0 means the entry has never been saved, so it is added, and IsRegistration
-            // is passed along. The first catch filter reads the Id at the moment of the exception,
-            // so an add that has already given the entry an Id counts as saved.
-            if (_entry.Id == 0)
+            // The first catch filter reads the Id at the moment of the exception, so an add that
+            // has already given the entry an Id counts as saved; a failed update never does.
+            if (adding)
                 await CompetitionThrowerService.AddAsync(_entry, IsRegistration);
             else
                 await CompetitionThrowerService.UpdateAsync(_entry);
         }
-        catch (Exception ex) when (_entry.Id != 0)
+        catch (Exception ex) when (adding && _entry.Id != 0)
         {
             // Saved already; only the registration e-mail failed, so close rather than save twice.
             Logger.LogWarning(ex, "Thrower {CompetitionThrowerId} saved but the e-mail failed.", _entry.Id);
@@ -1008,10 +1010,14 @@ public class ThrowerEditModal : ComponentBase
     private async Task SearchAsync()
     {
         // Two or more trimmed characters are needed. The untrimmed text is passed with 8 to the
-        // service, and shorter text clears the list without calling the service.
-        matches = search.Trim().Length >= 2
-            ? await ThrowerService.SearchAsync(search, 8)
+        // service, and shorter text clears the list without calling the service. A search whose
+        // text has changed meanwhile is dropped, so a slower older one cannot replace newer matches.
+        var text = search;
+        var found = text.Trim().Length >= 2
+            ? await ThrowerService.SearchAsync(text, 8)
             : new List<ThrowerSummary>();
+        if (text == search)
+            matches = found;
     }
 
     /// <summary>
