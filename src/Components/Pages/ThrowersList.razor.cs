@@ -117,7 +117,7 @@ public class ThrowersList : CompetitionPageBase {
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
         __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.AddContent(2, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Throwers"]
+L["Throwers"]
             );
         }
         ));
@@ -130,10 +130,10 @@ public class ThrowersList : CompetitionPageBase {
         __builder.AddAttribute(6, "Authorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
             __builder2.OpenComponent<global::CompetitionManager.Components.Shared.PageHeader>(7);
             __builder2.AddComponentParameter(8, "Tag", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Management"]
+L["Management"]
             ));
             __builder2.AddComponentParameter(9, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Throwers"]
+L["Throwers"]
             ));
             // The header's action slot holds the add button, which calls AddNew to open the edit
             // modal with a blank entry.
@@ -146,7 +146,7 @@ public class ThrowersList : CompetitionPageBase {
                 __builder3.CloseComponent();
                 __builder3.AddContent(16, " ");
                 __builder3.AddContent(17, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Add New Thrower"]
+L["Add New Thrower"]
                 );
                 __builder3.CloseElement();
             }
@@ -234,7 +234,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(35, "span");
             __builder2.AddAttribute(36, "class", "bt-stat-label");
             __builder2.AddContent(37, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Throwers"]
+L["Throwers"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(38, "\r\n                    ");
@@ -260,7 +260,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(46, "span");
             __builder2.AddAttribute(47, "class", "bt-stat-label");
             __builder2.AddContent(48, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Paid"]
+L["Paid"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(49, "\r\n                    ");
@@ -296,7 +296,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(59, "span");
             __builder2.AddAttribute(60, "class", "bt-stat-label");
             __builder2.AddContent(61, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Missing payments"]
+L["Missing payments"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(62, "\r\n                    ");
@@ -329,7 +329,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(69, "span");
             __builder2.AddAttribute(70, "class", "bt-stat-label");
             __builder2.AddContent(71, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Countries"]
+L["Countries"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(72, "\r\n                    ");
@@ -353,7 +353,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(79, "span");
             __builder2.AddAttribute(80, "class", "bt-stat-label");
             __builder2.AddContent(81, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Campers"]
+L["Campers"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(82, "\r\n                    ");
@@ -383,7 +383,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(94, "for", "throwers-search");
             __builder2.AddAttribute(95, "class", "visually-hidden");
             __builder2.AddContent(96, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Search"]
+L["Search"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(97, "\r\n                    ");
@@ -391,7 +391,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(99, "id", "throwers-search");
             __builder2.AddAttribute(100, "type", "search");
             __builder2.AddAttribute(101, "placeholder", 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Search by name, club or e-mail"]
+L["Search by name, club or e-mail"]
             );
             __builder2.AddAttribute(102, "autocomplete", "off");
             // The value and oninput pair is a two-way binding that updates filter on each input
@@ -422,7 +422,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(107, "class", "bt-chips mb-0");
             __builder2.AddAttribute(108, "role", "group");
             __builder2.AddAttribute(109, "aria-label", 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Filter"]
+L["Filter"]
             );
             __builder2.OpenElement(110, "button");
             __builder2.AddAttribute(111, "type", "button");
@@ -451,7 +451,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
 #nullable disable
             ));
             __builder2.AddContent(116, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["All"]
+L["All"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(117, "\r\n                    ");
@@ -478,7 +478,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
 #nullable disable
             ));
             __builder2.AddContent(124, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Unpaid"]
+L["Unpaid"]
             );
             __builder2.AddContent(125, " ");
             __builder2.OpenElement(126, "small");
@@ -519,7 +519,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
 #nullable disable
             ));
             __builder2.AddContent(135, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Paid"]
+L["Paid"]
             );
             __builder2.AddContent(136, " ");
             __builder2.OpenElement(137, "small");
@@ -558,7 +558,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.CloseComponent();
             __builder2.AddContent(146, " ");
             __builder2.AddContent(147, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Send Emails to Unpaid Throwers"]
+L["Send Emails to Unpaid Throwers"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(148, "\r\n                        ");
@@ -572,7 +572,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.CloseComponent();
             __builder2.AddContent(154, " ");
             __builder2.AddContent(155, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Send Emails"]
+L["Send Emails"]
             );
             __builder2.CloseElement();
             __builder2.CloseElement();
@@ -605,7 +605,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddContent(162, " ");
             __builder2.OpenElement(163, "span");
             __builder2.AddContent(164, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["E-mails are turned off in the configuration (SmtpSettings:Enabled). Registrations work, but no e-mails are sent."]
+L["E-mails are turned off in the configuration (SmtpSettings:Enabled). Registrations work, but no e-mails are sent."]
             );
             __builder2.CloseElement();
             __builder2.CloseElement();
@@ -634,7 +634,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenComponent<global::CompetitionManager.Components.Shared.EmptyState>(165);
             __builder2.AddComponentParameter(166, "IconName", "users");
             __builder2.AddComponentParameter(167, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["No throwers registered yet."]
+L["No throwers registered yet."]
             ));
             __builder2.CloseComponent();
             
@@ -783,7 +783,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(213, "scope", "col");
             __builder2.AddAttribute(214, "class", "text-end bt-actions-col");
             __builder2.AddContent(215, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Actions"]
+L["Actions"]
             );
             __builder2.CloseElement();
             __builder2.CloseElement();
@@ -1472,7 +1472,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(333, "class", "bt-panel bt-cut");
             __builder2.OpenElement(334, "h3");
             __builder2.AddContent(335, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Categories"]
+L["Categories"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(336, "\r\n                        ");
@@ -1541,7 +1541,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.OpenElement(345, "h3");
             __builder2.AddAttribute(346, "class", "mt-4");
             __builder2.AddContent(347, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["T-shirts:"]
+L["T-shirts:"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(348, "\r\n                            ");
@@ -1607,7 +1607,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             __builder2.AddAttribute(359, "class", "bt-panel bt-cut");
             __builder2.OpenElement(360, "h3");
             __builder2.AddContent(361, 
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Throwers by country:"]
+L["Throwers by country:"]
             );
             __builder2.CloseElement();
             __builder2.AddMarkupContent(362, "\r\n                        ");
@@ -1690,7 +1690,7 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
         __builder.AddAttribute(375, "NotAuthorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
             __builder2.OpenComponent<global::CompetitionManager.Components.Shared.PageHeader>(376);
             __builder2.AddComponentParameter(377, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-((Microsoft.Extensions.Localization.IStringLocalizer)L)["Throwers"]
+L["Throwers"]
             ));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(378, "\r\n        ");
@@ -2059,8 +2059,8 @@ confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationD
             // local prices. For example, Payment 30 with EUR price 35 and T-shirt 10 gives a
             // target of 45.
             return thrower.Payment < 200
-                ? (decimal)((competition?.CompetitionPriceEUR ?? 0) + (thrower.WantTShirt ? competition?.TShirtPriceEUR ?? 0 : 0))
-                : (decimal)((competition?.CompetitionPriceLocal ?? 0) + (thrower.WantTShirt ? competition?.TShirtPriceLocal ?? 0 : 0));
+                ? (competition?.CompetitionPriceEUR ?? 0) + (thrower.WantTShirt ? competition?.TShirtPriceEUR ?? 0 : 0)
+                : (competition?.CompetitionPriceLocal ?? 0) + (thrower.WantTShirt ? competition?.TShirtPriceLocal ?? 0 : 0);
         }
 
         // Entries not marked as paid get a target of 0, so their difference clamps to 0. They show
