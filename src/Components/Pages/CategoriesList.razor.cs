@@ -24,9 +24,9 @@ public class CategoriesList : CompetitionPageBase
     /// Every visible string goes through this localizer. The keys are the English texts themselves,
     /// and .Value takes the translated string.
     /// </summary>
-    [Microsoft.AspNetCore.Components.Inject] private IStringLocalizer<SharedResource> L { get; set; } = null!;
+    [Inject] private IStringLocalizer<SharedResource> L { get; set; } = null!;
 
-    [Microsoft.AspNetCore.Components.Inject] private CategoryService CategoryService { get; set; } = null!;
+    [Inject] private CategoryService CategoryService { get; set; } = null!;
 
     /// <summary>
     /// Both references are captured during rendering, so they stay null until the authorized branch

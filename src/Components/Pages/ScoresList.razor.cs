@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 
 namespace CompetitionManager.Components.Pages;
@@ -21,10 +22,10 @@ namespace CompetitionManager.Components.Pages;
 public class ScoresList : CompetitionPageBase
 {
     [Inject]
-    private Microsoft.Extensions.Localization.IStringLocalizer<SharedResource> L { get; set; } = null!;
+    private IStringLocalizer<SharedResource> L { get; set; } = null!;
 
     [Inject]
-    private Microsoft.JSInterop.IJSRuntime JSRuntime { get; set; } = null!;
+    private IJSRuntime JSRuntime { get; set; } = null!;
 
     [Inject]
     private ResultService ResultService { get; set; } = null!;
@@ -46,15 +47,15 @@ public class ScoresList : CompetitionPageBase
         Name
     }
 
-    private CompetitionManager.Components.Shared.BullseyeEditModal? bullseyeEditModal;
-    private CompetitionManager.Components.Shared.ScoreEditModal? scoreEditModal;
-    private System.Collections.Generic.List<CompetitionThrower>? throwers;
-    private System.Collections.Generic.List<Discipline>? disciplines;
+    private BullseyeEditModal? bullseyeEditModal;
+    private ScoreEditModal? scoreEditModal;
+    private List<CompetitionThrower>? throwers;
+    private List<Discipline>? disciplines;
     /// <summary>
     /// Keyed by thrower Id, then by discipline Id, with null for an unscored discipline. It starts
     /// empty so GetPoints and FilledCount return null and zero before LoadAsync has run.
     /// </summary>
-    private System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, double?>> allScores = new();
+    private Dictionary<int, Dictionary<int, double?>> allScores = new();
     /// <summary>
     /// Kept in sync with the search box on every keystroke; empty or whitespace text shows all
     /// throwers.
@@ -76,7 +77,7 @@ public class ScoresList : CompetitionPageBase
     /// The start number is matched in its three-digit form, so "07" finds 7 and "7" finds 7, 17 and
     /// 70. Names match in either order, so "Anna Novak" and "Novak Anna" both hit, ignoring case.
     /// </summary>
-    private System.Collections.Generic.IEnumerable<CompetitionThrower> FilteredThrowers =>
+    private IEnumerable<CompetitionThrower> FilteredThrowers =>
         ApplySort((throwers ?? new List<CompetitionThrower>())
             .Where(t => string.IsNullOrWhiteSpace(filter)
                         || t.StartingNumber.ToString("D3").Contains(filter.Trim())
@@ -372,7 +373,7 @@ public class ScoresList : CompetitionPageBase
     /// Start-number order is numeric, so 100 comes after 99. Any value other than Name, including
     /// one parsed from a numeric cookie string, sorts by start number.
     /// </summary>
-    private System.Collections.Generic.IEnumerable<CompetitionThrower> ApplySort(System.Collections.Generic.IEnumerable<CompetitionThrower> source) =>
+    private IEnumerable<CompetitionThrower> ApplySort(IEnumerable<CompetitionThrower> source) =>
         CurrentSortOption == SortOption.Name
             ? (SortAscending
                 ? source.OrderBy(t => t.Thrower.Surname).ThenBy(t => t.Thrower.Name)
@@ -391,7 +392,7 @@ public class ScoresList : CompetitionPageBase
         disciplines = await DisciplineService.GetAllDisciplinesAsync(SelectedCompetitionId);
         // Filled into a new dictionary and swapped in at the end, so renders during the awaits
         // still see the previous complete map.
-        var scores = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, double?>>();
+        var scores = new Dictionary<int, Dictionary<int, double?>>();
         foreach (var thrower in throwers)
         {
             scores[thrower.Id] = await ResultService.GetScoresAsync(thrower.Id);
@@ -441,7 +442,7 @@ public class ScoresList : CompetitionPageBase
     /// Writes the edited scores first and then reloads, so the row and the completion counts
     /// reflect what was saved.
     /// </summary>
-    private async Task SaveScores(CompetitionManager.Components.Shared.ScoreEditModal.ThrowerScores throwerScores)
+    private async Task SaveScores(ScoreEditModal.ThrowerScores throwerScores)
     {
         await ResultService.UpdateScoresAsync(throwerScores.ThrowerId, throwerScores.Scores);
         await ReloadAsync();
@@ -492,7 +493,7 @@ public class ScoresList : CompetitionPageBase
                 }
             }
         }
-        catch (Microsoft.JSInterop.JSException)
+        catch (JSException)
         {
         }
     }
@@ -514,7 +515,7 @@ public class ScoresList : CompetitionPageBase
             // script, and a failure here leaves the in-memory sort as it is.
             await JSRuntime.InvokeVoidAsync("scoresList.setSortPreference", SortPreferenceCookieName, value, 365);
         }
-        catch (Microsoft.JSInterop.JSException)
+        catch (JSException)
         {
         }
     }
