@@ -55,7 +55,7 @@ namespace CompetitionManager.Components.Pages
         [Inject] private IStringLocalizer<SharedResource> L { get; set; }
         [Inject] private UserIdStateService UserIdStateService { get; set; }
         [Inject] private UserManager<ApplicationUser> UserManager { get; set; }
-        [Inject] private CompetitionService CompetitionServiceInstance { get; set; }
+        [Inject] private CompetitionService CompetitionService { get; set; }
 
         /// <summary>
         /// The render tree is built by hand: each sequence number marks one fixed source position
@@ -198,7 +198,7 @@ namespace CompetitionManager.Components.Pages
             if (isAdmin)
             {
                 users = UserManager.Users.ToList();
-                competitions = await CompetitionServiceInstance.GetAllCompetitionsAsync();
+                competitions = await CompetitionService.GetAllCompetitionsAsync();
             }
             else if (isManager)
             {
@@ -206,7 +206,7 @@ namespace CompetitionManager.Components.Pages
                 // competitions it manages itself.
                 var allUsers = await UserManager.GetUsersInRoleAsync("User");
                 users = allUsers.Where(u => u.Id != currentUserId).ToList();
-                competitions = await CompetitionServiceInstance.GetCompetitionsForManagerAsync(currentUserId);
+                competitions = await CompetitionService.GetCompetitionsForManagerAsync(currentUserId);
             }
         }
 
@@ -219,7 +219,7 @@ namespace CompetitionManager.Components.Pages
 
             if (selectedUser != null)
             {
-                var managed = await CompetitionServiceInstance.GetCompetitionsForManagerAsync(selectedUser.Id);
+                var managed = await CompetitionService.GetCompetitionsForManagerAsync(selectedUser.Id);
                 assignedCompetitionIds = managed.Select(c => c.Id).ToHashSet();
             }
         }
@@ -251,7 +251,7 @@ namespace CompetitionManager.Components.Pages
                 // manager of competitions 3 and 5 cannot assign 8.
                 if (!isAdmin && !competitions.Any(c => c.Id == competitionId)) return;
 
-                await CompetitionServiceInstance.AssignManagerToCompetitionAsync(
+                await CompetitionService.AssignManagerToCompetitionAsync(
                     selectedUser.Id, competitionId);
                 // The local set changes only after the service call returns, so a call that throws
                 // leaves IsAssigned as it was.
@@ -259,7 +259,7 @@ namespace CompetitionManager.Components.Pages
             }
             else
             {
-                await CompetitionServiceInstance.RemoveManagerFromCompetitionAsync(
+                await CompetitionService.RemoveManagerFromCompetitionAsync(
                     selectedUser.Id, competitionId);
                 assignedCompetitionIds.Remove(competitionId);
             }
