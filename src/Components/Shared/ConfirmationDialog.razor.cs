@@ -8,7 +8,6 @@
  */
 namespace CompetitionManager.Components.Shared;
 
-using CompetitionManager.Resources;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

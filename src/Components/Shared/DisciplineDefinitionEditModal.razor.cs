@@ -11,7 +11,6 @@ namespace CompetitionManager.Components.Shared;
 
 using System.Linq.Expressions;
 using CompetitionManager.Data;
-using CompetitionManager.Resources;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
