@@ -185,11 +185,11 @@ public class DisciplineEditModal : ComponentBase
             }
             // When no group is named "Other", a 0 option stands for it and submit creates it. For
             // example, groups Jumps (3) and Throws (5) give the options 3, 5 and Other (0).
-            if (!groups.Any(g => g.Name == "Other"))
+            if (!groups.Any(g => g.Name == DisciplineCatalogService.DefaultGroupName))
             {
                 builder.OpenElement(62, "option");
                 builder.AddAttribute(63, "value", "0");
-                builder.AddContent(64, "Other");
+                builder.AddContent(64, DisciplineCatalogService.DefaultGroupName);
                 builder.CloseElement();
             }
             builder.CloseElement();
@@ -343,7 +343,7 @@ public class DisciplineEditModal : ComponentBase
         // The default group for a new entry is "Other" if it exists, then the first group, then 0.
         // For example, [Jumps 3, Other 7] gives 7, [Jumps 3] gives 3, and [] gives 0, which leads
         // to an "Other" group being created on submit.
-        selectedGroupId = groups.FirstOrDefault(g => g.Name == "Other")?.Id
+        selectedGroupId = groups.FirstOrDefault(g => g.Name == DisciplineCatalogService.DefaultGroupName)?.Id
                           ?? groups.FirstOrDefault()?.Id ?? 0;
         IsOpen = true;
         // Needed because Open is called from outside this component's event handlers, so no
@@ -412,7 +412,7 @@ public class DisciplineEditModal : ComponentBase
                 // The group is saved first, and its Id is read back after the save to link the
                 // definition. It becomes the chosen group, so a retry after a refused name files
                 // the entry under it instead of creating "Other" again.
-                var group = new DisciplineGroup { Name = "Other", SortOrder = 1000 };
+                var group = new DisciplineGroup { Name = DisciplineCatalogService.DefaultGroupName, SortOrder = 1000 };
                 await CatalogService.SaveGroupAsync(group);
                 groups.Add(group);
                 definition.DisciplineGroupId = selectedGroupId = group.Id;
