@@ -69,7 +69,7 @@ public class CategoryEditModal : ComponentBase
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(modal =>
         {
             modal.OpenComponent<EditForm>(6);
-            modal.AddAttribute(7, "Model", (object)_category);
+            modal.AddAttribute(7, "Model", _category);
             modal.AddAttribute(8, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
             modal.AddAttribute(9, "ChildContent", (RenderFragment<EditContext>)(context => form =>
             {

@@ -93,7 +93,7 @@ public class DisciplineGroupEditModal : ComponentBase
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(modal =>
         {
             modal.OpenComponent<EditForm>(6);
-            modal.AddAttribute(7, "Model", (object)_group);
+            modal.AddAttribute(7, "Model", _group);
             modal.AddAttribute(8, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
             modal.AddAttribute(9, "ChildContent", (RenderFragment<EditContext>)(context => form =>
             {
