@@ -7,8 +7,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace CompetitionManager.Components.Shared;
 
 /// <summary>
-/// A flag icon, identified by its three-letter nation code, so a result's
-/// Nation can be passed straight through. The individual SVGs under
+/// A flag icon, identified by its two-letter country code, so a thrower's
+/// Nationality can be passed straight through. The individual SVGs under
 /// wwwroot/lib/flag-icons are served. An image that fails to load gets the
 /// is-missing class via onerror, so a flag missing from the set can't break
 /// the page. Nothing is rendered for a blank code.
@@ -16,7 +16,7 @@ namespace CompetitionManager.Components.Shared;
 public class Flag : ComponentBase
 {
     /// <summary>
-    /// The three-letter flag code, e.g. SLO. Case-insensitive.
+    /// The two-letter flag code, e.g. CZ. Case-insensitive.
     /// </summary>
     [Parameter] public string? Code { get; set; }
 
@@ -39,8 +39,8 @@ public class Flag : ComponentBase
 
         builder.OpenElement(0, "img");
         builder.AddAttribute(1, "class", "bt-flag");
-        // Lowercasing makes the lookup case-insensitive: SLO and slo both request
-        // lib/flag-icons/slo.svg. The path is passed through Assets, the component's resource
+        // Lowercasing makes the lookup case-insensitive: CZ and cz both request
+        // lib/flag-icons/cz.svg. The path is passed through Assets, the component's resource
         // asset mapping, before it reaches src.
         builder.AddAttribute(2, "src", Assets["lib/flag-icons/" + Code.ToLowerInvariant() + ".svg"]);
         // An empty alt marks the image as decorative for screen readers. A null title makes Blazor
