@@ -10,7 +10,7 @@ public sealed class ResultBoard(
     List<Discipline> disciplines,
     Dictionary<int, List<ResultDto>> byDiscipline,
     List<ResultDto> totals,
-    List<(int ClassId, Gender? Gender)> genders)
+    List<(int CategoryId, Gender? Gender)> genders)
 {
     public List<Category> Categories { get; } = categories;
     public List<Discipline> Disciplines { get; } = disciplines;
@@ -25,7 +25,7 @@ public sealed class ResultBoard(
     /// keyed as 2, so null follows any gender below 2.
     /// </summary>
     public List<ResultGroup> GenderGroups => [.. Categories.SelectMany(c =>
-        genders.Where(g => g.ClassId == c.Id)
+        genders.Where(g => g.CategoryId == c.Id)
           .Select(g => g.Gender)
           .OrderBy(g => g is null ? 2 : (int)g.Value)
           .Select(g => new ResultGroup(c, g)))];

@@ -150,7 +150,7 @@ public class ResultService(IDbContextFactory<CompetitionDbContext> dbFactory, Co
             totals.AddRange(list.Where(r => r.Points != null));
         }
 
-        var genders = entries.Select(e => (ClassId: e.CategoryId, e.Thrower?.Gender)).Distinct().ToList();
+        var genders = entries.Select(e => (e.CategoryId, e.Thrower?.Gender)).Distinct().ToList();
         return new ResultBoard(categories, disciplines, byDiscipline, totals, genders);
     }
 
