@@ -6,7 +6,6 @@
  * results, while entries, discipline definitions and groups point at throwers, categories,
  * definitions and groups with NoAction, so those rows are not removed along with them.
  */
-using CompetitionManager.Data;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 namespace CompetitionManager.Data;

@@ -7,7 +7,6 @@
  * internal static helpers instead work on a context the caller supplies, so the import code can
  * resolve or create definitions inside its own unit of work.
  */
-using CompetitionManager.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace CompetitionManager.Data;
@@ -500,12 +499,12 @@ public class DisciplineCatalogService(IDbContextFactory<CompetitionDbContext> db
 
         if (group is null)
         {
-            // The first group gets 100, and later ones the current highest SortOrder plus
-            // TopCount. For example, a highest of 110 gives 120.
+            // The first group gets 100, and later ones the current highest SortOrder plus 10.
+            // For example, a highest of 110 gives 120.
             group = new DisciplineGroup
             {
                 Name = groupName,
-                SortOrder = groups.Count == 0 ? 100 : groups.Max(g => g.SortOrder) + TopCount
+                SortOrder = groups.Count == 0 ? 100 : groups.Max(g => g.SortOrder) + 10
             };
 
             db.DisciplineGroups.Add(group);
