@@ -11,8 +11,7 @@ namespace CompetitionManager.Data;
 ///
 /// <see cref="Key"/> is the lookup key: always English, always in code, never translated. It
 /// stands in for the English text, and is what the pages ask for. Changing English wording
-/// therefore means editing the code and this row's <see cref="Value"/> - see the CLAUDE.md
-/// "Translatable content".
+/// therefore means editing the code and this row's <see cref="Value"/>.
 /// </summary>
 public class Translation
 {

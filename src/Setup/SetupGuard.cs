@@ -25,7 +25,7 @@ public static class SetupGuard
             return true;
         }
 
-        // Static files (favicon.ico, css, js, paritySvg/*.svg, …).
+        // Static files (favicon.ico, css, js, lib/flag-icons/*.svg, …).
         return value[(value.LastIndexOf('/') + 1)..].Contains('.');
     }
 }
