@@ -4,7 +4,6 @@
  * category, gender and discipline fields let callers group results, and ThrowerService uses
  * category and gender to count the size of a thrower's field.
  */
-using CompetitionManager.Pages;
 
 namespace CompetitionManager.Data
 {

@@ -6,7 +6,6 @@
  * with ResultService totals for each competition.
  */
 using Microsoft.EntityFrameworkCore;
-using CompetitionManager.Pages;
 
 namespace CompetitionManager.Data
 {
