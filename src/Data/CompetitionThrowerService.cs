@@ -24,14 +24,14 @@ public class CompetitionThrowerService
     private readonly IDbContextFactory<CompetitionDbContext> _dbFactory;
     private readonly CompetitionNotifier _notifier;
     private readonly IConfiguration _configuration;
-    private readonly Services.TranslationService _translationService;
+    private readonly TranslationService _translationService;
     private readonly ILogger<CompetitionThrowerService> _logger;
 
     public CompetitionThrowerService(
         IDbContextFactory<CompetitionDbContext> dbFactory,
         CompetitionNotifier notifier,
         IConfiguration configuration,
-        Services.TranslationService translationService,
+        TranslationService translationService,
         ILogger<CompetitionThrowerService> logger)
     {
         _dbFactory = dbFactory;
@@ -252,9 +252,7 @@ public class CompetitionThrowerService
 
         await using (var db = await _dbFactory.CreateDbContextAsync())
         {
-            Competition? competition;
-            var trackedAsCompetition = await db.Competitions.FindAsync(entry.CompetitionId);
-            competition = trackedAsCompetition;
+            var competition = await db.Competitions.FindAsync(entry.CompetitionId);
             if (competition != null)
             {
                 // Both counts include this entry itself. For example, 40 registered with 12 paid
@@ -263,9 +261,7 @@ public class CompetitionThrowerService
                     .CountAsync(e => e.CompetitionId == competition.Id);
                 var paidCount = await db.CompetitionThrowers
                     .CountAsync(e => e.CompetitionId == competition.Id && e.PaymentDone);
-                
-                string email = string.Empty;
-                
+
                 string lang = LanguageFor(entry.Thrower, competition);
                 var emailBuilder = new System.Text.StringBuilder();
 
@@ -285,7 +281,7 @@ public class CompetitionThrowerService
                 emailBuilder.AppendLine(await _translationService.GetValueAsync("Thank you.", lang));
                 emailBuilder.AppendLine();
                 emailBuilder.AppendLine(string.Format(await _translationService.GetValueAsync("Team {0}", lang), competition.Name));
-                email = emailBuilder.ToString();
+                var email = emailBuilder.ToString();
 
                 var subject = await _translationService.GetValueAsync("Important - Payment for competition", lang);
                 // The send is synchronous and blocks this async method until the SMTP call
@@ -343,39 +339,35 @@ public class CompetitionThrowerService
 
         await using var db = await _dbFactory.CreateDbContextAsync();
         var competition = await db.Competitions.FindAsync(entry.CompetitionId);
-        string categoryName;
-        var trackedAsThrower = entry.Thrower;
-        var trackedAsCompetition = competition;
-        if (trackedAsCompetition != null)
+        if (competition != null)
         {
             // Only the category's name is projected; a missing category leaves it null, which
             // prints as an empty value.
-            var c = await db.Categories
+            var categoryName = await db.Categories
                 .Where(c => c.Id == entry.CategoryId)
                 .Select(c => c.Name).FirstOrDefaultAsync();
-            categoryName = c;
 
-            var lang = LanguageFor(trackedAsThrower, trackedAsCompetition);
-            var thr = trackedAsThrower;
+            var thrower = entry.Thrower;
+            var lang = LanguageFor(thrower, competition);
             // The competition name fills {0}, and each following line has the form "Label: value".
             // Booleans print as True or False.
-            var email = string.Format(await _translationService.GetValueAsync("You have been successfully registered to competition:", lang), trackedAsCompetition.Name)
+            var email = string.Format(await _translationService.GetValueAsync("You have been successfully registered to competition:", lang), competition.Name)
                         + "\n";
-            email += $"{await _translationService.GetValueAsync("Name", lang)}: {thr.Name}\n";
-            email += $"{await _translationService.GetValueAsync("Surname", lang)}: {thr.Surname}\n";
-            email += $"{await _translationService.GetValueAsync("Nickname", lang)}: {thr.Nickname}\n";
-            email += $"{await _translationService.GetValueAsync("Nationality", lang)}: {thr.Nationality}\n";
-            email += $"{await _translationService.GetValueAsync("Club name", lang)}: {thr.ClubName}\n";
-            email += $"{await _translationService.GetValueAsync("Email", lang)}: {thr.Email}\n";
+            email += $"{await _translationService.GetValueAsync("Name", lang)}: {thrower.Name}\n";
+            email += $"{await _translationService.GetValueAsync("Surname", lang)}: {thrower.Surname}\n";
+            email += $"{await _translationService.GetValueAsync("Nickname", lang)}: {thrower.Nickname}\n";
+            email += $"{await _translationService.GetValueAsync("Nationality", lang)}: {thrower.Nationality}\n";
+            email += $"{await _translationService.GetValueAsync("Club name", lang)}: {thrower.ClubName}\n";
+            email += $"{await _translationService.GetValueAsync("Email", lang)}: {thrower.Email}\n";
             email += $"{await _translationService.GetValueAsync("Note", lang)}: {entry.Note}\n";
             email += $"{await _translationService.GetValueAsync("Category", lang)}: {categoryName}\n";
 
             // Camping and T-shirt lines appear only when the competition offers them, and the size
             // only when a T-shirt is wanted.
-            if (trackedAsCompetition.CampingOnSiteAvailable)
+            if (competition.CampingOnSiteAvailable)
                 email += $"{await _translationService.GetValueAsync("Camping on site", lang)}: {entry.IsCampingOnSite}\n";
 
-            if (trackedAsCompetition.TShirtAvailable)
+            if (competition.TShirtAvailable)
             {
                 email += $"{await _translationService.GetValueAsync("Want T-Shirt", lang)}: {entry.WantTShirt}\n";
                 if (entry.WantTShirt)
@@ -385,12 +377,12 @@ public class CompetitionThrowerService
             email += "\n";
             // The footer follows the same language choice: the local footer when LanguageFor
             // picked LocalLanguage, otherwise the default footer.
-            email += lang == trackedAsCompetition.LocalLanguage
-                ? trackedAsCompetition.EmailTemplateFooterLocal
-                : trackedAsCompetition.EmailTemplateFooter;
+            email += lang == competition.LocalLanguage
+                ? competition.EmailTemplateFooterLocal
+                : competition.EmailTemplateFooter;
 
             var subject = await _translationService.GetValueAsync("Registration for competition", lang);
-            SendEmail(thr.Email, subject, email);
+            SendEmail(thrower.Email, subject, email);
         }
     }
 
