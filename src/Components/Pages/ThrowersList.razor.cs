@@ -8,6 +8,9 @@
  * reports every mail result through that same dialog.
  */
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using CompetitionManager.Components.Shared;
@@ -112,1592 +115,703 @@ public class ThrowersList : CompetitionPageBase {
     /// call is the sequence number Blazor's diff uses to match positions between renders, so each
     /// one must stay fixed for its place in the code.
     /// </summary>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
-        __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-        __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.AddContent(2, 
-L["Throwers"]
-            );
-        }
-        ));
+        __builder.OpenComponent<PageTitle>(0);
+        __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) =>
+        {
+            __builder2.AddContent(2, L["Throwers"]);
+        }));
         __builder.CloseComponent();
         __builder.AddMarkupContent(3, "\r\n\r\n");
-        __builder.OpenComponent<Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(4);
+        __builder.OpenComponent<AuthorizeView>(4);
         // AuthorizeView treats this as a comma-separated role list: a user in either role sees the
         // Authorized content.
         __builder.AddComponentParameter(5, "Roles", "Admin, Manager");
-        __builder.AddAttribute(6, "Authorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.PageHeader>(7);
-            __builder2.AddComponentParameter(8, "Tag", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-L["Management"]
-            ));
-            __builder2.AddComponentParameter(9, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-L["Throwers"]
-            ));
+        __builder.AddAttribute(6, "Authorized", (RenderFragment<AuthenticationState>)((context) => (__builder2) =>
+        {
+            __builder2.OpenComponent<PageHeader>(7);
+            __builder2.AddComponentParameter(8, "Tag", L["Management"].Value);
+            __builder2.AddComponentParameter(9, "Title", L["Throwers"].Value);
             // The header's action slot holds the add button, which calls AddNew to open the edit
             // modal with a blank entry.
-            __builder2.AddAttribute(10, "Actions", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+            __builder2.AddAttribute(10, "Actions", (RenderFragment)((__builder3) =>
+            {
                 __builder3.OpenElement(11, "button");
                 __builder3.AddAttribute(12, "class", "btn btn-primary");
-                __builder3.AddAttribute(13, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, AddNew));
-                __builder3.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(14);
+                __builder3.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddNew));
+                __builder3.OpenComponent<Icon>(14);
                 __builder3.AddComponentParameter(15, "Name", "user-plus");
                 __builder3.CloseComponent();
                 __builder3.AddContent(16, " ");
-                __builder3.AddContent(17, 
-L["Add New Thrower"]
-                );
+                __builder3.AddContent(17, L["Add New Thrower"]);
                 __builder3.CloseElement();
-            }
-            ));
+            }));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(18, "\r\n\r\n        ");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.GeneralEmailModal>(19);
+            __builder2.OpenComponent<GeneralEmailModal>(19);
             // Sending from the general e-mail modal passes its content to HandleSendGeneralEmails.
             // That handler hands both message texts to SendEmails, which asks for confirmation
             // before mailing everyone in the list.
-            __builder2.AddComponentParameter(20, "OnSend", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<global::CompetitionManager.Components.Shared.GeneralEmailModal.GeneralEmailContent>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::CompetitionManager.Components.Shared.GeneralEmailModal.GeneralEmailContent>(this, HandleSendGeneralEmails)));
-            __builder2.AddComponentReferenceCapture(21, (__value) => {
-#nullable restore
-#line 41 "ThrowersList.razor"
-generalEmailModal = (global::CompetitionManager.Components.Shared.GeneralEmailModal)__value;
-
-#line default
-#line hidden
-#nullable disable
-            }
-            );
+            __builder2.AddComponentParameter(20, "OnSend", EventCallback.Factory.Create<GeneralEmailModal.GeneralEmailContent>(this, HandleSendGeneralEmails));
+            __builder2.AddComponentReferenceCapture(21, __value => generalEmailModal = (GeneralEmailModal)__value);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(22, "\r\n        ");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.ThrowerEditModal>(23);
+            __builder2.OpenComponent<ThrowerEditModal>(23);
             // Closing and submitting the edit modal both invoke ReloadAsync, the same callback
             // DeleteThrower uses after a removal. The counts, dictionaries and totals are stored
             // fields rather than computed on render, so they only change when a load runs.
-            __builder2.AddComponentParameter(24, "OnClose", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, ReloadAsync)));
-            __builder2.AddComponentParameter(25, "OnFormSubmit", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, ReloadAsync)));
-            __builder2.AddComponentReferenceCapture(26, (__value) => {
-#nullable restore
-#line 43 "ThrowersList.razor"
-throwerEditModal = (global::CompetitionManager.Components.Shared.ThrowerEditModal)__value;
-
-#line default
-#line hidden
-#nullable disable
-            }
-            );
+            __builder2.AddComponentParameter(24, "OnClose", EventCallback.Factory.Create(this, ReloadAsync));
+            __builder2.AddComponentParameter(25, "OnFormSubmit", EventCallback.Factory.Create(this, ReloadAsync));
+            __builder2.AddComponentReferenceCapture(26, __value => throwerEditModal = (ThrowerEditModal)__value);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(27, "\r\n        ");
             // Takes no parameters. It is driven only through ShowAsync on the captured reference,
             // which returns whether the user confirmed.
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.ConfirmationDialog>(28);
-            __builder2.AddComponentReferenceCapture(29, (__value) => {
-#nullable restore
-#line 44 "ThrowersList.razor"
-confirmationDialog = (global::CompetitionManager.Components.Shared.ConfirmationDialog)__value;
-
-#line default
-#line hidden
-#nullable disable
-            }
-            );
+            __builder2.OpenComponent<ConfirmationDialog>(28);
+            __builder2.AddComponentReferenceCapture(29, __value => confirmationDialog = (ConfirmationDialog)__value);
             __builder2.CloseComponent();
-            
-#nullable restore
-#line 46 "ThrowersList.razor"
-         // Until LoadAsync has assigned the list, only the Loading component renders below the
-         // modals.
-         if (throwers == null)
-        {
 
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Loading>(30);
-            __builder2.CloseComponent();
-            
-#nullable restore
-#line 49 "ThrowersList.razor"
-        }
-        else
-        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(31, "div");
-            __builder2.AddAttribute(32, "class", "bt-grid bt-grid--stats mb-4");
-            __builder2.OpenElement(33, "div");
-            __builder2.AddAttribute(34, "class", "bt-stat bt-stat--accent");
-            __builder2.OpenElement(35, "span");
-            __builder2.AddAttribute(36, "class", "bt-stat-label");
-            __builder2.AddContent(37, 
-L["Throwers"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(38, "\r\n                    ");
-            __builder2.OpenElement(39, "span");
-            __builder2.AddAttribute(40, "class", "bt-stat-value");
-            __builder2.AddAttribute(41, "data-testid", "throwers-count");
-            // Total number of entries. Like the other tiles it ignores the search text and the
-            // payment filter.
-            __builder2.AddContent(42, 
-#nullable restore
-#line 54 "ThrowersList.razor"
-                                 throwersCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(43, "\r\n                ");
-            __builder2.OpenElement(44, "div");
-            __builder2.AddAttribute(45, "class", "bt-stat");
-            __builder2.OpenElement(46, "span");
-            __builder2.AddAttribute(47, "class", "bt-stat-label");
-            __builder2.AddContent(48, 
-L["Paid"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(49, "\r\n                    ");
-            __builder2.OpenElement(50, "span");
-            __builder2.AddAttribute(51, "class", "bt-stat-value");
-            // Shows "paid / total", both counted over the whole loaded list.
-            __builder2.AddContent(52, 
-#nullable restore
-#line 57 "ThrowersList.razor"
-                                 paymentsCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenElement(53, "small");
-            __builder2.AddContent(54, " / ");
-            __builder2.AddContent(55, 
-#nullable restore
-#line 57 "ThrowersList.razor"
-                                                      throwersCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(56, "\r\n                ");
-            __builder2.OpenElement(57, "div");
-            __builder2.AddAttribute(58, "class", "bt-stat");
-            __builder2.OpenElement(59, "span");
-            __builder2.AddAttribute(60, "class", "bt-stat-label");
-            __builder2.AddContent(61, 
-L["Missing payments"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(62, "\r\n                    ");
-            __builder2.OpenElement(63, "span");
-            // The red class applies only when totalDifference is positive. The "0.##" format drops
-            // trailing zeros, so 15.50 displays as "15.5" and 15.00 as "15".
-            __builder2.AddAttribute(64, "class", "bt-stat-value " + (
-#nullable restore
-#line 60 "ThrowersList.razor"
-                                                      totalDifference > 0 ? "text-red" : null
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddContent(65, 
-#nullable restore
-#line 60 "ThrowersList.razor"
-                                                                                        $"{totalDifference:0.##}"
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(66, "\r\n                ");
-            __builder2.OpenElement(67, "div");
-            __builder2.AddAttribute(68, "class", "bt-stat");
-            __builder2.OpenElement(69, "span");
-            __builder2.AddAttribute(70, "class", "bt-stat-label");
-            __builder2.AddContent(71, 
-L["Countries"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(72, "\r\n                    ");
-            __builder2.OpenElement(73, "span");
-            __builder2.AddAttribute(74, "class", "bt-stat-value");
-            // Number of distinct Nationality strings, as computed in LoadAsync.
-            __builder2.AddContent(75, 
-#nullable restore
-#line 63 "ThrowersList.razor"
-                                 countryCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(76, "\r\n                ");
-            __builder2.OpenElement(77, "div");
-            __builder2.AddAttribute(78, "class", "bt-stat");
-            __builder2.OpenElement(79, "span");
-            __builder2.AddAttribute(80, "class", "bt-stat-label");
-            __builder2.AddContent(81, 
-L["Campers"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(82, "\r\n                    ");
-            __builder2.OpenElement(83, "span");
-            __builder2.AddAttribute(84, "class", "bt-stat-value");
-            __builder2.AddContent(85, 
-#nullable restore
-#line 66 "ThrowersList.razor"
-                                 campersCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.OpenElement(86, "div");
-            __builder2.AddAttribute(87, "class", "bt-toolbar");
-            __builder2.OpenElement(88, "div");
-            __builder2.AddAttribute(89, "class", "bt-search");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(90);
-            __builder2.AddComponentParameter(91, "Name", "search");
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(92, "\r\n                    ");
-            __builder2.OpenElement(93, "label");
-            __builder2.AddAttribute(94, "for", "throwers-search");
-            __builder2.AddAttribute(95, "class", "visually-hidden");
-            __builder2.AddContent(96, 
-L["Search"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(97, "\r\n                    ");
-            __builder2.OpenElement(98, "input");
-            __builder2.AddAttribute(99, "id", "throwers-search");
-            __builder2.AddAttribute(100, "type", "search");
-            __builder2.AddAttribute(101, "placeholder", 
-L["Search by name, club or e-mail"]
-            );
-            __builder2.AddAttribute(102, "autocomplete", "off");
-            // The value and oninput pair is a two-way binding that updates filter on each input
-            // event rather than on change.
-            __builder2.AddAttribute(103, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(
-#nullable restore
-#line 72 "ThrowersList.razor"
-                                                                                                                               filter
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddAttribute(104, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => filter = __value, 
-#nullable restore
-#line 72 "ThrowersList.razor"
-                         filter
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.SetUpdatesAttributeName("value");
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(105, "\r\n                ");
-            __builder2.OpenElement(106, "div");
-            __builder2.AddAttribute(107, "class", "bt-chips mb-0");
-            __builder2.AddAttribute(108, "role", "group");
-            __builder2.AddAttribute(109, "aria-label", 
-L["Filter"]
-            );
-            __builder2.OpenElement(110, "button");
-            __builder2.AddAttribute(111, "type", "button");
-            __builder2.AddAttribute(112, "class", "bt-chip");
-            __builder2.AddAttribute(113, "data-testid", "filter-all");
-            // The bool is rendered as a lowercase "true" or "false", the form that aria-pressed
-            // expects.
-            __builder2.AddAttribute(114, "aria-pressed", 
-#nullable restore
-#line 75 "ThrowersList.razor"
-                                                                       (paymentFilter == PaymentFilter.All).ToString().ToLowerInvariant()
-
-#line default
-#line hidden
-#nullable disable
-            );
-            // Clicking a chip only sets paymentFilter. The re-render that follows the event
-            // re-evaluates VisibleThrowers with the new value.
-            __builder2.AddAttribute(115, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line 75 "ThrowersList.razor"
-                                                                                                            () => paymentFilter = PaymentFilter.All
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddContent(116, 
-L["All"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(117, "\r\n                    ");
-            __builder2.OpenElement(118, "button");
-            __builder2.AddAttribute(119, "type", "button");
-            __builder2.AddAttribute(120, "class", "bt-chip");
-            __builder2.AddAttribute(121, "data-testid", "filter-unpaid");
-            __builder2.AddAttribute(122, "aria-pressed", 
-#nullable restore
-#line 76 "ThrowersList.razor"
-                                                                       (paymentFilter == PaymentFilter.Unpaid).ToString().ToLowerInvariant()
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(123, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line 76 "ThrowersList.razor"
-                                                                                                              () => paymentFilter = PaymentFilter.Unpaid
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddContent(124, 
-L["Unpaid"]
-            );
-            __builder2.AddContent(125, " ");
-            __builder2.OpenElement(126, "small");
-            // The unpaid count is throwersCount minus paymentsCount over the whole list, not over
-            // the rows currently visible.
-            __builder2.AddContent(127, 
-#nullable restore
-#line 76 "ThrowersList.razor"
-                                                                                                                                       throwersCount - paymentsCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(128, "\r\n                    ");
-            __builder2.OpenElement(129, "button");
-            __builder2.AddAttribute(130, "type", "button");
-            __builder2.AddAttribute(131, "class", "bt-chip");
-            __builder2.AddAttribute(132, "data-testid", "filter-paid");
-            __builder2.AddAttribute(133, "aria-pressed", 
-#nullable restore
-#line 77 "ThrowersList.razor"
-                                                                    (paymentFilter == PaymentFilter.Paid).ToString().ToLowerInvariant()
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(134, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line 77 "ThrowersList.razor"
-                                                                                                          () => paymentFilter = PaymentFilter.Paid
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddContent(135, 
-L["Paid"]
-            );
-            __builder2.AddContent(136, " ");
-            __builder2.OpenElement(137, "small");
-            __builder2.AddContent(138, 
-#nullable restore
-#line 77 "ThrowersList.razor"
-                                                                                                                                    paymentsCount
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 78 "ThrowersList.razor"
-                 // The bulk mail buttons appear only when the service reports e-mail as enabled;
-                 // otherwise the notice below is shown in their place.
-                 if (CompetitionThrowerService.EmailEnabled)
-                {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(139, "div");
-            __builder2.AddAttribute(140, "class", "bt-actions ms-lg-auto");
-            __builder2.OpenElement(141, "button");
-            __builder2.AddAttribute(142, "class", "btn btn-secondary btn-sm");
-            // Sends the unpaid-fee e-mail to every unpaid entry after one confirmation.
-            __builder2.AddAttribute(143, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SendEmailsToUnpaid));
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(144);
-            __builder2.AddComponentParameter(145, "Name", "coins");
-            __builder2.CloseComponent();
-            __builder2.AddContent(146, " ");
-            __builder2.AddContent(147, 
-L["Send Emails to Unpaid Throwers"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(148, "\r\n                        ");
-            __builder2.OpenElement(149, "button");
-            __builder2.AddAttribute(150, "class", "btn btn-secondary btn-sm");
-            // Only opens the general e-mail modal; the actual sending starts from that modal's
-            // OnSend callback.
-            __builder2.AddAttribute(151, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OpenGeneralEmailModal));
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(152);
-            __builder2.AddComponentParameter(153, "Name", "mail");
-            __builder2.CloseComponent();
-            __builder2.AddContent(154, " ");
-            __builder2.AddContent(155, 
-L["Send Emails"]
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 87 "ThrowersList.razor"
-                }
-
-#line default
-#line hidden
-#nullable disable
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 89 "ThrowersList.razor"
-             if (!CompetitionThrowerService.EmailEnabled)
+            // Until LoadAsync has assigned the list, only the Loading component renders below the
+            // modals.
+            if (throwers == null)
             {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(156, "div");
-            __builder2.AddAttribute(157, "class", "alert alert-info");
-            __builder2.AddAttribute(158, "role", "status");
-            __builder2.AddAttribute(159, "data-testid", "emails-disabled");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(160);
-            __builder2.AddComponentParameter(161, "Name", "mail");
-            __builder2.CloseComponent();
-            __builder2.AddContent(162, " ");
-            __builder2.OpenElement(163, "span");
-            __builder2.AddContent(164, 
-L["E-mails are turned off in the configuration (SmtpSettings:Enabled). Registrations work, but no e-mails are sent."]
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 94 "ThrowersList.razor"
-            }
-
-#line default
-#line hidden
-#nullable disable
-
-            
-#nullable restore
-#line 96 "ThrowersList.razor"
-             // An empty list shows the EmptyState in place of the table. The category, T-shirt and
-             // country panels after this branch still render, so the category names appear with a
-             // count of 0.
-             if (throwers.Count == 0)
-            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.EmptyState>(165);
-            __builder2.AddComponentParameter(166, "IconName", "users");
-            __builder2.AddComponentParameter(167, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-L["No throwers registered yet."]
-            ));
-            __builder2.CloseComponent();
-            
-#nullable restore
-#line 99 "ThrowersList.razor"
+                __builder2.OpenComponent<Loading>(30);
+                __builder2.CloseComponent();
             }
             else
             {
+                __builder2.OpenElement(31, "div");
+                __builder2.AddAttribute(32, "class", "bt-grid bt-grid--stats mb-4");
+                __builder2.OpenElement(33, "div");
+                __builder2.AddAttribute(34, "class", "bt-stat bt-stat--accent");
+                __builder2.OpenElement(35, "span");
+                __builder2.AddAttribute(36, "class", "bt-stat-label");
+                __builder2.AddContent(37, L["Throwers"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(38, "\r\n                    ");
+                __builder2.OpenElement(39, "span");
+                __builder2.AddAttribute(40, "class", "bt-stat-value");
+                __builder2.AddAttribute(41, "data-testid", "throwers-count");
+                // Total number of entries. Like the other tiles it ignores the search text and the
+                // payment filter.
+                __builder2.AddContent(42, throwersCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(43, "\r\n                ");
+                __builder2.OpenElement(44, "div");
+                __builder2.AddAttribute(45, "class", "bt-stat");
+                __builder2.OpenElement(46, "span");
+                __builder2.AddAttribute(47, "class", "bt-stat-label");
+                __builder2.AddContent(48, L["Paid"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(49, "\r\n                    ");
+                __builder2.OpenElement(50, "span");
+                __builder2.AddAttribute(51, "class", "bt-stat-value");
+                // Shows "paid / total", both counted over the whole loaded list.
+                __builder2.AddContent(52, paymentsCount);
+                __builder2.OpenElement(53, "small");
+                __builder2.AddContent(54, " / ");
+                __builder2.AddContent(55, throwersCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(56, "\r\n                ");
+                __builder2.OpenElement(57, "div");
+                __builder2.AddAttribute(58, "class", "bt-stat");
+                __builder2.OpenElement(59, "span");
+                __builder2.AddAttribute(60, "class", "bt-stat-label");
+                __builder2.AddContent(61, L["Missing payments"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(62, "\r\n                    ");
+                __builder2.OpenElement(63, "span");
+                // The red class applies only when totalDifference is positive. The "0.##" format drops
+                // trailing zeros, so 15.50 displays as "15.5" and 15.00 as "15".
+                __builder2.AddAttribute(64, "class", "bt-stat-value " + (totalDifference > 0 ? "text-red" : null));
+                __builder2.AddContent(65, $"{totalDifference:0.##}");
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(66, "\r\n                ");
+                __builder2.OpenElement(67, "div");
+                __builder2.AddAttribute(68, "class", "bt-stat");
+                __builder2.OpenElement(69, "span");
+                __builder2.AddAttribute(70, "class", "bt-stat-label");
+                __builder2.AddContent(71, L["Countries"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(72, "\r\n                    ");
+                __builder2.OpenElement(73, "span");
+                __builder2.AddAttribute(74, "class", "bt-stat-value");
+                // Number of distinct Nationality strings, as computed in LoadAsync.
+                __builder2.AddContent(75, countryCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(76, "\r\n                ");
+                __builder2.OpenElement(77, "div");
+                __builder2.AddAttribute(78, "class", "bt-stat");
+                __builder2.OpenElement(79, "span");
+                __builder2.AddAttribute(80, "class", "bt-stat-label");
+                __builder2.AddContent(81, L["Campers"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(82, "\r\n                    ");
+                __builder2.OpenElement(83, "span");
+                __builder2.AddAttribute(84, "class", "bt-stat-value");
+                __builder2.AddContent(85, campersCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.OpenElement(86, "div");
+                __builder2.AddAttribute(87, "class", "bt-toolbar");
+                __builder2.OpenElement(88, "div");
+                __builder2.AddAttribute(89, "class", "bt-search");
+                __builder2.OpenComponent<Icon>(90);
+                __builder2.AddComponentParameter(91, "Name", "search");
+                __builder2.CloseComponent();
+                __builder2.AddMarkupContent(92, "\r\n                    ");
+                __builder2.OpenElement(93, "label");
+                __builder2.AddAttribute(94, "for", "throwers-search");
+                __builder2.AddAttribute(95, "class", "visually-hidden");
+                __builder2.AddContent(96, L["Search"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(97, "\r\n                    ");
+                __builder2.OpenElement(98, "input");
+                __builder2.AddAttribute(99, "id", "throwers-search");
+                __builder2.AddAttribute(100, "type", "search");
+                __builder2.AddAttribute(101, "placeholder", L["Search by name, club or e-mail"]);
+                __builder2.AddAttribute(102, "autocomplete", "off");
+                // The value and oninput pair is a two-way binding that updates filter on each input
+                // event rather than on change.
+                __builder2.AddAttribute(103, "value", BindConverter.FormatValue(filter));
+                __builder2.AddAttribute(104, "oninput", EventCallback.Factory.CreateBinder(this, __value => filter = __value, filter));
+                __builder2.SetUpdatesAttributeName("value");
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(105, "\r\n                ");
+                __builder2.OpenElement(106, "div");
+                __builder2.AddAttribute(107, "class", "bt-chips mb-0");
+                __builder2.AddAttribute(108, "role", "group");
+                __builder2.AddAttribute(109, "aria-label", L["Filter"]);
+                __builder2.OpenElement(110, "button");
+                __builder2.AddAttribute(111, "type", "button");
+                __builder2.AddAttribute(112, "class", "bt-chip");
+                __builder2.AddAttribute(113, "data-testid", "filter-all");
+                // The bool is rendered as a lowercase "true" or "false", the form that aria-pressed
+                // expects.
+                __builder2.AddAttribute(114, "aria-pressed", (paymentFilter == PaymentFilter.All).ToString().ToLowerInvariant());
+                // Clicking a chip only sets paymentFilter. The re-render that follows the event
+                // re-evaluates VisibleThrowers with the new value.
+                __builder2.AddAttribute(115, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => paymentFilter = PaymentFilter.All));
+                __builder2.AddContent(116, L["All"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(117, "\r\n                    ");
+                __builder2.OpenElement(118, "button");
+                __builder2.AddAttribute(119, "type", "button");
+                __builder2.AddAttribute(120, "class", "bt-chip");
+                __builder2.AddAttribute(121, "data-testid", "filter-unpaid");
+                __builder2.AddAttribute(122, "aria-pressed", (paymentFilter == PaymentFilter.Unpaid).ToString().ToLowerInvariant());
+                __builder2.AddAttribute(123, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => paymentFilter = PaymentFilter.Unpaid));
+                __builder2.AddContent(124, L["Unpaid"]);
+                __builder2.AddContent(125, " ");
+                __builder2.OpenElement(126, "small");
+                // The unpaid count is throwersCount minus paymentsCount over the whole list, not over
+                // the rows currently visible.
+                __builder2.AddContent(127, throwersCount - paymentsCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(128, "\r\n                    ");
+                __builder2.OpenElement(129, "button");
+                __builder2.AddAttribute(130, "type", "button");
+                __builder2.AddAttribute(131, "class", "bt-chip");
+                __builder2.AddAttribute(132, "data-testid", "filter-paid");
+                __builder2.AddAttribute(133, "aria-pressed", (paymentFilter == PaymentFilter.Paid).ToString().ToLowerInvariant());
+                __builder2.AddAttribute(134, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => paymentFilter = PaymentFilter.Paid));
+                __builder2.AddContent(135, L["Paid"]);
+                __builder2.AddContent(136, " ");
+                __builder2.OpenElement(137, "small");
+                __builder2.AddContent(138, paymentsCount);
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.CloseElement();
 
-#line default
-#line hidden
-#nullable disable
+                // The bulk mail buttons appear only when the service reports e-mail as enabled;
+                // otherwise the notice below is shown in their place.
+                if (CompetitionThrowerService.EmailEnabled)
+                {
+                    __builder2.OpenElement(139, "div");
+                    __builder2.AddAttribute(140, "class", "bt-actions ms-lg-auto");
+                    __builder2.OpenElement(141, "button");
+                    __builder2.AddAttribute(142, "class", "btn btn-secondary btn-sm");
+                    // Sends the unpaid-fee e-mail to every unpaid entry after one confirmation.
+                    __builder2.AddAttribute(143, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SendEmailsToUnpaid));
+                    __builder2.OpenComponent<Icon>(144);
+                    __builder2.AddComponentParameter(145, "Name", "coins");
+                    __builder2.CloseComponent();
+                    __builder2.AddContent(146, " ");
+                    __builder2.AddContent(147, L["Send Emails to Unpaid Throwers"]);
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(148, "\r\n                        ");
+                    __builder2.OpenElement(149, "button");
+                    __builder2.AddAttribute(150, "class", "btn btn-secondary btn-sm");
+                    // Only opens the general e-mail modal; the actual sending starts from that modal's
+                    // OnSend callback.
+                    __builder2.AddAttribute(151, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenGeneralEmailModal));
+                    __builder2.OpenComponent<Icon>(152);
+                    __builder2.AddComponentParameter(153, "Name", "mail");
+                    __builder2.CloseComponent();
+                    __builder2.AddContent(154, " ");
+                    __builder2.AddContent(155, L["Send Emails"]);
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                }
 
-            __builder2.OpenElement(168, "div");
-            __builder2.AddAttribute(169, "class", "table-responsive");
-            __builder2.OpenElement(170, "table");
-            __builder2.AddAttribute(171, "class", "table");
-            __builder2.AddAttribute(172, "data-testid", "throwers-table");
-            __builder2.OpenElement(173, "thead");
-            __builder2.OpenElement(174, "tr");
-            __builder2.OpenElement(175, "th");
-            __builder2.AddAttribute(176, "scope", "col");
-            // Each header cell renders through SortButton. The first argument is the column that
-            // ApplySort uses, and the second is the header text.
-            __builder2.AddContent(177, 
-#nullable restore
-#line 108 "ThrowersList.razor"
-                                                 SortButton(SortColumn.StartNumber, "#")
+                __builder2.CloseElement();
 
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(178, "\r\n                                ");
-            __builder2.OpenElement(179, "th");
-            __builder2.AddAttribute(180, "scope", "col");
-            // The "Thrower" header sorts by surname, with first name as the tie-break, even though
-            // the cell shows first name first.
-            __builder2.AddContent(181, 
-#nullable restore
-#line 109 "ThrowersList.razor"
-                                                  SortButton(SortColumn.Surname, L["Thrower"])
+                if (!CompetitionThrowerService.EmailEnabled)
+                {
+                    __builder2.OpenElement(156, "div");
+                    __builder2.AddAttribute(157, "class", "alert alert-info");
+                    __builder2.AddAttribute(158, "role", "status");
+                    __builder2.AddAttribute(159, "data-testid", "emails-disabled");
+                    __builder2.OpenComponent<Icon>(160);
+                    __builder2.AddComponentParameter(161, "Name", "mail");
+                    __builder2.CloseComponent();
+                    __builder2.AddContent(162, " ");
+                    __builder2.OpenElement(163, "span");
+                    __builder2.AddContent(164, L["E-mails are turned off in the configuration (SmtpSettings:Enabled). Registrations work, but no e-mails are sent."]);
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                }
 
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(182, "\r\n                                ");
-            __builder2.OpenElement(183, "th");
-            __builder2.AddAttribute(184, "scope", "col");
-            __builder2.AddContent(185, 
-#nullable restore
-#line 110 "ThrowersList.razor"
-                                                  SortButton(SortColumn.Nationality, L["Nationality"])
+                // An empty list shows the EmptyState in place of the table. The category, T-shirt and
+                // country panels after this branch still render, so the category names appear with a
+                // count of 0.
+                if (throwers.Count == 0)
+                {
+                    __builder2.OpenComponent<EmptyState>(165);
+                    __builder2.AddComponentParameter(166, "IconName", "users");
+                    __builder2.AddComponentParameter(167, "Title", L["No throwers registered yet."].Value);
+                    __builder2.CloseComponent();
+                }
+                else
+                {
+                    __builder2.OpenElement(168, "div");
+                    __builder2.AddAttribute(169, "class", "table-responsive");
+                    __builder2.OpenElement(170, "table");
+                    __builder2.AddAttribute(171, "class", "table");
+                    __builder2.AddAttribute(172, "data-testid", "throwers-table");
+                    __builder2.OpenElement(173, "thead");
+                    __builder2.OpenElement(174, "tr");
+                    __builder2.OpenElement(175, "th");
+                    __builder2.AddAttribute(176, "scope", "col");
+                    // Each header cell renders through SortButton. The first argument is the column that
+                    // ApplySort uses, and the second is the header text.
+                    __builder2.AddContent(177, SortButton(SortColumn.StartNumber, "#"));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(178, "\r\n                                ");
+                    __builder2.OpenElement(179, "th");
+                    __builder2.AddAttribute(180, "scope", "col");
+                    // The "Thrower" header sorts by surname, with first name as the tie-break, even though
+                    // the cell shows first name first.
+                    __builder2.AddContent(181, SortButton(SortColumn.Surname, L["Thrower"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(182, "\r\n                                ");
+                    __builder2.OpenElement(183, "th");
+                    __builder2.AddAttribute(184, "scope", "col");
+                    __builder2.AddContent(185, SortButton(SortColumn.Nationality, L["Nationality"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(186, "\r\n                                ");
+                    __builder2.OpenElement(187, "th");
+                    __builder2.AddAttribute(188, "scope", "col");
+                    __builder2.AddContent(189, SortButton(SortColumn.ClubName, L["Club Name"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(190, "\r\n                                ");
+                    __builder2.OpenElement(191, "th");
+                    __builder2.AddAttribute(192, "scope", "col");
+                    __builder2.AddContent(193, SortButton(SortColumn.CampingOnSite, L["Camping"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(194, "\r\n                                ");
+                    __builder2.OpenElement(195, "th");
+                    __builder2.AddAttribute(196, "scope", "col");
+                    __builder2.AddContent(197, SortButton(SortColumn.TShirt, L["T-Shirt"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(198, "\r\n                                ");
+                    __builder2.OpenElement(199, "th");
+                    __builder2.AddAttribute(200, "scope", "col");
+                    __builder2.AddContent(201, SortButton(SortColumn.Payment, L["Is paid (amount)"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(202, "\r\n                                ");
+                    __builder2.OpenElement(203, "th");
+                    __builder2.AddAttribute(204, "scope", "col");
+                    __builder2.AddAttribute(205, "class", "text-end");
+                    // This header sorts by GetDisplayedDifference, the same value shown in the cells of
+                    // its column.
+                    __builder2.AddContent(206, SortButton(SortColumn.ToBePaid, L["To Be Paid"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(207, "\r\n                                ");
+                    __builder2.OpenElement(208, "th");
+                    __builder2.AddAttribute(209, "scope", "col");
+                    __builder2.AddContent(210, SortButton(SortColumn.Note, L["Note"]));
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(211, "\r\n                                ");
+                    __builder2.OpenElement(212, "th");
+                    __builder2.AddAttribute(213, "scope", "col");
+                    __builder2.AddAttribute(214, "class", "text-end bt-actions-col");
+                    __builder2.AddContent(215, L["Actions"]);
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(216, "\r\n                        ");
+                    __builder2.OpenElement(217, "tbody");
 
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(186, "\r\n                                ");
-            __builder2.OpenElement(187, "th");
-            __builder2.AddAttribute(188, "scope", "col");
-            __builder2.AddContent(189, 
-#nullable restore
-#line 111 "ThrowersList.razor"
-                                                  SortButton(SortColumn.ClubName, L["Club Name"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(190, "\r\n                                ");
-            __builder2.OpenElement(191, "th");
-            __builder2.AddAttribute(192, "scope", "col");
-            __builder2.AddContent(193, 
-#nullable restore
-#line 112 "ThrowersList.razor"
-                                                  SortButton(SortColumn.CampingOnSite, L["Camping"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(194, "\r\n                                ");
-            __builder2.OpenElement(195, "th");
-            __builder2.AddAttribute(196, "scope", "col");
-            __builder2.AddContent(197, 
-#nullable restore
-#line 113 "ThrowersList.razor"
-                                                  SortButton(SortColumn.TShirt, L["T-Shirt"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(198, "\r\n                                ");
-            __builder2.OpenElement(199, "th");
-            __builder2.AddAttribute(200, "scope", "col");
-            __builder2.AddContent(201, 
-#nullable restore
-#line 114 "ThrowersList.razor"
-                                                  SortButton(SortColumn.Payment, L["Is paid (amount)"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(202, "\r\n                                ");
-            __builder2.OpenElement(203, "th");
-            __builder2.AddAttribute(204, "scope", "col");
-            __builder2.AddAttribute(205, "class", "text-end");
-            // This header sorts by GetDisplayedDifference, the same value shown in the cells of
-            // its column.
-            __builder2.AddContent(206, 
-#nullable restore
-#line 115 "ThrowersList.razor"
-                                                               SortButton(SortColumn.ToBePaid, L["To Be Paid"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(207, "\r\n                                ");
-            __builder2.OpenElement(208, "th");
-            __builder2.AddAttribute(209, "scope", "col");
-            __builder2.AddContent(210, 
-#nullable restore
-#line 116 "ThrowersList.razor"
-                                                  SortButton(SortColumn.Note, L["Note"])
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(211, "\r\n                                ");
-            __builder2.OpenElement(212, "th");
-            __builder2.AddAttribute(213, "scope", "col");
-            __builder2.AddAttribute(214, "class", "text-end bt-actions-col");
-            __builder2.AddContent(215, 
-L["Actions"]
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(216, "\r\n                        ");
-            __builder2.OpenElement(217, "tbody");
-            
-#nullable restore
-#line 121 "ThrowersList.razor"
-                     // Rows come from VisibleThrowers, which applies filter, search and sort on
-                     // each render. The difference and its highlight flag are computed once per
-                     // row and reused for both the cell text and its class.
-                     foreach (var thrower in VisibleThrowers)
+                    // Rows come from VisibleThrowers, which applies filter, search and sort on
+                    // each render. The difference and its highlight flag are computed once per
+                    // row and reused for both the cell text and its class.
+                    foreach (var thrower in VisibleThrowers)
                     {
                         var displayedDifference = GetDisplayedDifference(thrower);
                         var highlightDifference = ShouldHighlightDifference(thrower, displayedDifference);
 
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(218, "tr");
-            __builder2.AddAttribute(219, "data-testid", "thrower-row-" + 
-#nullable restore
-#line 123 "ThrowersList.razor"
-                                                                                        thrower.StartingNumber
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenElement(220, "td");
-            __builder2.OpenElement(221, "span");
-            __builder2.AddAttribute(222, "class", "bt-startno");
-            // "D3" pads the start number to at least three digits: 7 becomes "007", while 1234
-            // stays "1234".
-            __builder2.AddContent(223, 
-#nullable restore
-#line 125 "ThrowersList.razor"
-                                                   thrower.StartingNumber.ToString("D3")
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(224, "\r\n                                    ");
-            __builder2.OpenElement(225, "td");
-            __builder2.OpenElement(226, "span");
-            __builder2.AddAttribute(227, "class", "bt-person");
-            __builder2.OpenElement(228, "strong");
-            __builder2.AddContent(229, 
-#nullable restore
-#line 127 "ThrowersList.razor"
-                                             thrower.Thrower.Name
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddContent(230, " ");
-            __builder2.AddContent(231, 
-#nullable restore
-#line 127 "ThrowersList.razor"
-                                                             thrower.Thrower.Surname
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(232, "\r\n                                            ");
-            __builder2.OpenElement(233, "small");
-            __builder2.OpenElement(234, "a");
-            __builder2.AddAttribute(235, "class", "num");
-            // Links to the person's record by ThrowerId and shows the person's Code as the link
-            // text.
-            __builder2.AddAttribute(236, "href", 
-#nullable restore
-#line 129 "ThrowersList.razor"
-                                                            $"thrower-database/{thrower.ThrowerId}"
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(237, "data-testid", "thrower-code");
-            __builder2.AddContent(238, 
-#nullable restore
-#line 129 "ThrowersList.razor"
-                                                                                                    thrower.Thrower.Code
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 130 "ThrowersList.razor"
-                                             // The nickname line is rendered only for a non-empty
-                                             // nickname, wrapped in low and high quotation marks.
-                                             if (!string.IsNullOrEmpty(thrower.Thrower.Nickname))
-                                            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(239, "small");
-            __builder2.AddMarkupContent(240, "„");
-            __builder2.AddContent(241, 
-#nullable restore
-#line 132 "ThrowersList.razor"
-                                                                   thrower.Thrower.Nickname
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddMarkupContent(242, "“");
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 133 "ThrowersList.razor"
-                                            }
-
-#line default
-#line hidden
-#nullable disable
-
-            
-#nullable restore
-#line 134 "ThrowersList.razor"
-                                             // The e-mail line is left out when the address is
-                                             // null or empty.
-                                             if (!string.IsNullOrEmpty(thrower.Thrower.Email))
-                                            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(243, "small");
-            __builder2.AddContent(244, 
-#nullable restore
-#line 136 "ThrowersList.razor"
-                                                              thrower.Thrower.Email
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 137 "ThrowersList.razor"
-                                            }
-
-#line default
-#line hidden
-#nullable disable
-
-            // A missing category renders an empty small element instead of throwing, thanks to the
-            // null-conditional access.
-            __builder2.OpenElement(245, "small");
-            __builder2.AddContent(246, 
-#nullable restore
-#line 138 "ThrowersList.razor"
-                                          thrower.Category?.Name
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(247, "\r\n                                    ");
-            __builder2.OpenElement(248, "td");
-            __builder2.OpenElement(249, "span");
-            __builder2.AddAttribute(250, "class", "bt-nat");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Flag>(251);
-            // The same nationality string feeds the Flag component and the visible text beside it.
-            __builder2.AddComponentParameter(252, "Code", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-#nullable restore
-#line 142 "ThrowersList.razor"
-                                                                       thrower.Thrower.Nationality
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.CloseComponent();
-            __builder2.AddContent(253, " ");
-            __builder2.AddContent(254, 
-#nullable restore
-#line 142 "ThrowersList.razor"
-                                                                                                                 thrower.Thrower.Nationality
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(255, "\r\n                                    ");
-            __builder2.OpenElement(256, "td");
-            __builder2.AddContent(257, 
-#nullable restore
-#line 145 "ThrowersList.razor"
-                                         thrower.Thrower.ClubName
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(258, "\r\n                                    ");
-            __builder2.OpenElement(259, "td");
-            
-#nullable restore
-#line 147 "ThrowersList.razor"
-                                         // Camping shows a localized "Yes" badge, otherwise a
-                                         // dash.
-                                         if (thrower.IsCampingOnSite)
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(260, "span");
-            __builder2.AddAttribute(261, "class", "bt-badge bt-badge--ok");
-            __builder2.AddContent(262, 
-#nullable restore
-#line 149 "ThrowersList.razor"
-                                                         L["Yes"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 150 "ThrowersList.razor"
-                                        }
-                                        else
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-            __builder2.AddMarkupContent(263, "<span class=\"text-steel\">—</span>");
-            
-#nullable restore
-#line 153 "ThrowersList.razor"
-                                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(264, "\r\n                                    ");
-            __builder2.OpenElement(265, "td");
-            
-#nullable restore
-#line 155 "ThrowersList.razor"
-                                         if (thrower.WantTShirt)
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(266, "span");
-            __builder2.AddAttribute(267, "class", "bt-badge bt-badge--ok");
-            // Shows the chosen size when there is one, and a localized "Yes" when a T-shirt is
-            // wanted without a size.
-            __builder2.AddContent(268, 
-#nullable restore
-#line 157 "ThrowersList.razor"
-                                                         thrower.TShirtSize ?? L["Yes"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 158 "ThrowersList.razor"
-                                        }
-                                        else
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-            __builder2.AddMarkupContent(269, "<span class=\"text-steel\">—</span>");
-            
-#nullable restore
-#line 161 "ThrowersList.razor"
-                                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(270, "\r\n                                    ");
-            __builder2.OpenElement(271, "td");
-            
-#nullable restore
-#line 163 "ThrowersList.razor"
-                                         // The badge reflects only the PaymentDone flag,
-                                         // independent of the amount.
-                                         if (thrower.PaymentDone)
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(272, "span");
-            __builder2.AddAttribute(273, "class", "bt-badge bt-badge--ok");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(274);
-            __builder2.AddComponentParameter(275, "Name", "check");
-            __builder2.AddComponentParameter(276, "Class", "bt-icon--sm");
-            __builder2.CloseComponent();
-            __builder2.AddContent(277, " ");
-            __builder2.AddContent(278, 
-#nullable restore
-#line 165 "ThrowersList.razor"
-                                                                                 L["Yes"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 166 "ThrowersList.razor"
-                                        }
-                                        else
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(279, "span");
-            __builder2.AddAttribute(280, "class", "bt-badge bt-badge--red");
-            __builder2.AddContent(281, 
-#nullable restore
-#line 169 "ThrowersList.razor"
-                                                       L["No"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 170 "ThrowersList.razor"
-                                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            
-#nullable restore
-#line 171 "ThrowersList.razor"
-                                         // The paid amount is shown whenever it has a value, even
-                                         // when PaymentDone is false.
-                                         if (thrower.Payment.HasValue)
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(282, "span");
-            __builder2.AddAttribute(283, "class", "num ms-1");
-            __builder2.AddContent(284, 
-#nullable restore
-#line 173 "ThrowersList.razor"
-                                                       thrower.Payment
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 174 "ThrowersList.razor"
-                                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(285, "\r\n                                    ");
-            __builder2.OpenElement(286, "td");
-            // Red only when the difference exceeds the tolerance for this payment, otherwise
-            // steel. A paid entry with Payment 30 and a difference of 1.5 stays steel, because the
-            // tolerance below 200 is 2.
-            __builder2.AddAttribute(287, "class", "text-end num fs-5 " + (
-#nullable restore
-#line 176 "ThrowersList.razor"
-                                                                   highlightDifference ? "text-red" : "text-steel"
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.AddContent(288, 
-#nullable restore
-#line 176 "ThrowersList.razor"
-                                                                                                                                  $"{displayedDifference:0.##}"
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(289, "\r\n                                    ");
-            __builder2.OpenElement(290, "td");
-            
-#nullable restore
-#line 177 "ThrowersList.razor"
-                                         // Only a marker is shown in the cell; the full note text
-                                         // is the hover title.
-                                         if (!string.IsNullOrEmpty(thrower.Note))
-                                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(291, "span");
-            __builder2.AddAttribute(292, "class", "bt-note-indicator");
-            __builder2.AddAttribute(293, "title", 
-#nullable restore
-#line 179 "ThrowersList.razor"
-                                                                    thrower.Note
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(294);
-            __builder2.AddComponentParameter(295, "Name", "note");
-            __builder2.AddComponentParameter(296, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-#nullable restore
-#line 180 "ThrowersList.razor"
-                            thrower.Note
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 181 "ThrowersList.razor"
-                                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(297, "\r\n                                    ");
-            __builder2.OpenElement(298, "td");
-            __builder2.AddAttribute(299, "class", "bt-actions-col");
-            __builder2.OpenElement(300, "div");
-            __builder2.AddAttribute(301, "class", "bt-row-actions");
-            __builder2.OpenElement(302, "button");
-            __builder2.AddAttribute(303, "class", "btn btn-secondary btn-icon btn-sm");
-            // Each loop iteration has its own thrower variable, so every row's buttons act on that
-            // row's entry.
-            __builder2.AddAttribute(304, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => EditThrower(thrower)));
-            __builder2.AddAttribute(305, "title", 
-#nullable restore
-#line 193 "ThrowersList.razor"
-                                                                      L["Edit"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(306, "aria-label", 
-#nullable restore
-#line 194 "ThrowersList.razor"
-                                                                 L["Edit"]
-
-#line default
-#line hidden
-#nullable disable
-             + " " + 
-#nullable restore
-#line 195 "ThrowersList.razor"
-                       thrower.Thrower.Name
-
-#line default
-#line hidden
-#nullable disable
-             + " " + 
-#nullable restore
-#line 196 "ThrowersList.razor"
-                                      thrower.Thrower.Surname
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(307);
-            __builder2.AddComponentParameter(308, "Name", "edit");
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 197 "ThrowersList.razor"
-                                             if (CompetitionThrowerService.EmailEnabled)
-                                            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(309, "button");
-            __builder2.AddAttribute(310, "class", "btn btn-secondary btn-icon btn-sm");
-            __builder2.AddAttribute(311, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SendEmail(thrower)));
-            __builder2.AddAttribute(312, "title", 
-#nullable restore
-#line 200 "ThrowersList.razor"
-                                                                      L["Send registration email"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(313, "aria-label", 
-#nullable restore
-#line 201 "ThrowersList.razor"
-                                                                 L["Send registration email"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(314);
-            __builder2.AddComponentParameter(315, "Name", "mail");
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 202 "ThrowersList.razor"
-                                            }
-
-#line default
-#line hidden
-#nullable disable
-
-            
-#nullable restore
-#line 203 "ThrowersList.razor"
-                                             // The per-row unpaid e-mail button appears only when
-                                             // e-mail is enabled and the entry is not marked as
-                                             // paid.
-                                             if (CompetitionThrowerService.EmailEnabled && !thrower.PaymentDone)
-                                            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(316, "button");
-            __builder2.AddAttribute(317, "class", "btn btn-secondary btn-icon btn-sm");
-            __builder2.AddAttribute(318, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SendUnpaidEmail(thrower)));
-            __builder2.AddAttribute(319, "title", 
-#nullable restore
-#line 205 "ThrowersList.razor"
-                                                                            L["Send unpaid email"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(320, "aria-label", 
-#nullable restore
-#line 206 "ThrowersList.razor"
-                                                                 L["Send unpaid email"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(321);
-            __builder2.AddComponentParameter(322, "Name", "coins");
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 207 "ThrowersList.razor"
-                                            }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(323, "button");
-            __builder2.AddAttribute(324, "class", "btn btn-outline-danger btn-icon btn-sm");
-            // Only the Id is passed; DeleteThrower asks for confirmation before anything is
-            // removed.
-            __builder2.AddAttribute(325, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => DeleteThrower(thrower.Id)));
-            __builder2.AddAttribute(326, "title", 
-#nullable restore
-#line 209 "ThrowersList.razor"
-                                                                           L["Delete"]
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.AddAttribute(327, "aria-label", 
-#nullable restore
-#line 210 "ThrowersList.razor"
-                                                                 L["Delete"]
-
-#line default
-#line hidden
-#nullable disable
-             + " " + 
-#nullable restore
-#line 211 "ThrowersList.razor"
-                       thrower.Thrower.Name
-
-#line default
-#line hidden
-#nullable disable
-             + " " + 
-#nullable restore
-#line 212 "ThrowersList.razor"
-                                      thrower.Thrower.Surname
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Icon>(328);
-            __builder2.AddComponentParameter(329, "Name", "trash");
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 215 "ThrowersList.razor"
+                        __builder2.OpenElement(218, "tr");
+                        __builder2.AddAttribute(219, "data-testid", "thrower-row-" + thrower.StartingNumber);
+                        __builder2.OpenElement(220, "td");
+                        __builder2.OpenElement(221, "span");
+                        __builder2.AddAttribute(222, "class", "bt-startno");
+                        // "D3" pads the start number to at least three digits: 7 becomes "007", while 1234
+                        // stays "1234".
+                        __builder2.AddContent(223, thrower.StartingNumber.ToString("D3"));
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(224, "\r\n                                    ");
+                        __builder2.OpenElement(225, "td");
+                        __builder2.OpenElement(226, "span");
+                        __builder2.AddAttribute(227, "class", "bt-person");
+                        __builder2.OpenElement(228, "strong");
+                        __builder2.AddContent(229, thrower.Thrower.Name);
+                        __builder2.AddContent(230, " ");
+                        __builder2.AddContent(231, thrower.Thrower.Surname);
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(232, "\r\n                                            ");
+                        __builder2.OpenElement(233, "small");
+                        __builder2.OpenElement(234, "a");
+                        __builder2.AddAttribute(235, "class", "num");
+                        // Links to the person's record by ThrowerId and shows the person's Code as the link
+                        // text.
+                        __builder2.AddAttribute(236, "href", $"thrower-database/{thrower.ThrowerId}");
+                        __builder2.AddAttribute(237, "data-testid", "thrower-code");
+                        __builder2.AddContent(238, thrower.Thrower.Code);
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+
+                        // The nickname line is rendered only for a non-empty
+                        // nickname, wrapped in low and high quotation marks.
+                        if (!string.IsNullOrEmpty(thrower.Thrower.Nickname))
+                        {
+                            __builder2.OpenElement(239, "small");
+                            __builder2.AddMarkupContent(240, "„");
+                            __builder2.AddContent(241, thrower.Thrower.Nickname);
+                            __builder2.AddMarkupContent(242, "“");
+                            __builder2.CloseElement();
+                        }
+
+                        // The e-mail line is left out when the address is
+                        // null or empty.
+                        if (!string.IsNullOrEmpty(thrower.Thrower.Email))
+                        {
+                            __builder2.OpenElement(243, "small");
+                            __builder2.AddContent(244, thrower.Thrower.Email);
+                            __builder2.CloseElement();
+                        }
+
+                        // A missing category renders an empty small element instead of throwing, thanks to the
+                        // null-conditional access.
+                        __builder2.OpenElement(245, "small");
+                        __builder2.AddContent(246, thrower.Category?.Name);
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(247, "\r\n                                    ");
+                        __builder2.OpenElement(248, "td");
+                        __builder2.OpenElement(249, "span");
+                        __builder2.AddAttribute(250, "class", "bt-nat");
+                        __builder2.OpenComponent<Flag>(251);
+                        // The same nationality string feeds the Flag component and the visible text beside it.
+                        __builder2.AddComponentParameter(252, "Code", thrower.Thrower.Nationality);
+                        __builder2.CloseComponent();
+                        __builder2.AddContent(253, " ");
+                        __builder2.AddContent(254, thrower.Thrower.Nationality);
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(255, "\r\n                                    ");
+                        __builder2.OpenElement(256, "td");
+                        __builder2.AddContent(257, thrower.Thrower.ClubName);
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(258, "\r\n                                    ");
+                        __builder2.OpenElement(259, "td");
+
+                        // Camping shows a localized "Yes" badge, otherwise a
+                        // dash.
+                        if (thrower.IsCampingOnSite)
+                        {
+                            __builder2.OpenElement(260, "span");
+                            __builder2.AddAttribute(261, "class", "bt-badge bt-badge--ok");
+                            __builder2.AddContent(262, L["Yes"]);
+                            __builder2.CloseElement();
+                        }
+                        else
+                        {
+                            __builder2.AddMarkupContent(263, "<span class=\"text-steel\">—</span>");
+                        }
+
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(264, "\r\n                                    ");
+                        __builder2.OpenElement(265, "td");
+
+                        if (thrower.WantTShirt)
+                        {
+                            __builder2.OpenElement(266, "span");
+                            __builder2.AddAttribute(267, "class", "bt-badge bt-badge--ok");
+                            // Shows the chosen size when there is one, and a localized "Yes" when a T-shirt is
+                            // wanted without a size.
+                            __builder2.AddContent(268, thrower.TShirtSize ?? L["Yes"]);
+                            __builder2.CloseElement();
+                        }
+                        else
+                        {
+                            __builder2.AddMarkupContent(269, "<span class=\"text-steel\">—</span>");
+                        }
+
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(270, "\r\n                                    ");
+                        __builder2.OpenElement(271, "td");
+
+                        // The badge reflects only the PaymentDone flag,
+                        // independent of the amount.
+                        if (thrower.PaymentDone)
+                        {
+                            __builder2.OpenElement(272, "span");
+                            __builder2.AddAttribute(273, "class", "bt-badge bt-badge--ok");
+                            __builder2.OpenComponent<Icon>(274);
+                            __builder2.AddComponentParameter(275, "Name", "check");
+                            __builder2.AddComponentParameter(276, "Class", "bt-icon--sm");
+                            __builder2.CloseComponent();
+                            __builder2.AddContent(277, " ");
+                            __builder2.AddContent(278, L["Yes"]);
+                            __builder2.CloseElement();
+                        }
+                        else
+                        {
+                            __builder2.OpenElement(279, "span");
+                            __builder2.AddAttribute(280, "class", "bt-badge bt-badge--red");
+                            __builder2.AddContent(281, L["No"]);
+                            __builder2.CloseElement();
+                        }
+
+                        // The paid amount is shown whenever it has a value, even
+                        // when PaymentDone is false.
+                        if (thrower.Payment.HasValue)
+                        {
+                            __builder2.OpenElement(282, "span");
+                            __builder2.AddAttribute(283, "class", "num ms-1");
+                            __builder2.AddContent(284, thrower.Payment);
+                            __builder2.CloseElement();
+                        }
+
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(285, "\r\n                                    ");
+                        __builder2.OpenElement(286, "td");
+                        // Red only when the difference exceeds the tolerance for this payment, otherwise
+                        // steel. A paid entry with Payment 30 and a difference of 1.5 stays steel, because the
+                        // tolerance below 200 is 2.
+                        __builder2.AddAttribute(287, "class", "text-end num fs-5 " + (highlightDifference ? "text-red" : "text-steel"));
+                        __builder2.AddContent(288, $"{displayedDifference:0.##}");
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(289, "\r\n                                    ");
+                        __builder2.OpenElement(290, "td");
+
+                        // Only a marker is shown in the cell; the full note text
+                        // is the hover title.
+                        if (!string.IsNullOrEmpty(thrower.Note))
+                        {
+                            __builder2.OpenElement(291, "span");
+                            __builder2.AddAttribute(292, "class", "bt-note-indicator");
+                            __builder2.AddAttribute(293, "title", thrower.Note);
+                            __builder2.OpenComponent<Icon>(294);
+                            __builder2.AddComponentParameter(295, "Name", "note");
+                            __builder2.AddComponentParameter(296, "Title", thrower.Note);
+                            __builder2.CloseComponent();
+                            __builder2.CloseElement();
+                        }
+
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(297, "\r\n                                    ");
+                        __builder2.OpenElement(298, "td");
+                        __builder2.AddAttribute(299, "class", "bt-actions-col");
+                        __builder2.OpenElement(300, "div");
+                        __builder2.AddAttribute(301, "class", "bt-row-actions");
+                        __builder2.OpenElement(302, "button");
+                        __builder2.AddAttribute(303, "class", "btn btn-secondary btn-icon btn-sm");
+                        // Each loop iteration has its own thrower variable, so every row's buttons act on that
+                        // row's entry.
+                        __builder2.AddAttribute(304, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => EditThrower(thrower)));
+                        __builder2.AddAttribute(305, "title", L["Edit"]);
+                        __builder2.AddAttribute(306, "aria-label", L["Edit"] + " " + thrower.Thrower.Name + " " + thrower.Thrower.Surname);
+                        __builder2.OpenComponent<Icon>(307);
+                        __builder2.AddComponentParameter(308, "Name", "edit");
+                        __builder2.CloseComponent();
+                        __builder2.CloseElement();
+
+                        if (CompetitionThrowerService.EmailEnabled)
+                        {
+                            __builder2.OpenElement(309, "button");
+                            __builder2.AddAttribute(310, "class", "btn btn-secondary btn-icon btn-sm");
+                            __builder2.AddAttribute(311, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SendEmail(thrower)));
+                            __builder2.AddAttribute(312, "title", L["Send registration email"]);
+                            __builder2.AddAttribute(313, "aria-label", L["Send registration email"]);
+                            __builder2.OpenComponent<Icon>(314);
+                            __builder2.AddComponentParameter(315, "Name", "mail");
+                            __builder2.CloseComponent();
+                            __builder2.CloseElement();
+                        }
+
+                        // The per-row unpaid e-mail button appears only when
+                        // e-mail is enabled and the entry is not marked as
+                        // paid.
+                        if (CompetitionThrowerService.EmailEnabled && !thrower.PaymentDone)
+                        {
+                            __builder2.OpenElement(316, "button");
+                            __builder2.AddAttribute(317, "class", "btn btn-secondary btn-icon btn-sm");
+                            __builder2.AddAttribute(318, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SendUnpaidEmail(thrower)));
+                            __builder2.AddAttribute(319, "title", L["Send unpaid email"]);
+                            __builder2.AddAttribute(320, "aria-label", L["Send unpaid email"]);
+                            __builder2.OpenComponent<Icon>(321);
+                            __builder2.AddComponentParameter(322, "Name", "coins");
+                            __builder2.CloseComponent();
+                            __builder2.CloseElement();
+                        }
+
+                        __builder2.OpenElement(323, "button");
+                        __builder2.AddAttribute(324, "class", "btn btn-outline-danger btn-icon btn-sm");
+                        // Only the Id is passed; DeleteThrower asks for confirmation before anything is
+                        // removed.
+                        __builder2.AddAttribute(325, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteThrower(thrower.Id)));
+                        __builder2.AddAttribute(326, "title", L["Delete"]);
+                        __builder2.AddAttribute(327, "aria-label", L["Delete"] + " " + thrower.Thrower.Name + " " + thrower.Thrower.Surname);
+                        __builder2.OpenComponent<Icon>(328);
+                        __builder2.AddComponentParameter(329, "Name", "trash");
+                        __builder2.CloseComponent();
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
                     }
 
-#line default
-#line hidden
-#nullable disable
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                }
+                // The summary panels render whether or not the list is empty.
+                __builder2.OpenElement(330, "div");
+                __builder2.AddAttribute(331, "class", "bt-grid bt-grid--2");
+                __builder2.OpenElement(332, "div");
+                __builder2.AddAttribute(333, "class", "bt-panel bt-cut");
+                __builder2.OpenElement(334, "h3");
+                __builder2.AddContent(335, L["Categories"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(336, "\r\n                        ");
+                __builder2.OpenElement(337, "ul");
+                __builder2.AddAttribute(338, "class", "bt-list");
 
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
+                // Lists every category with its count in the order the dictionary yields,
+                // which for a freshly filled dictionary with no removals is the order
+                // CategoryService returned.
+                foreach (var category in categoriesDict)
+                {
+                    __builder2.OpenElement(339, "li");
+                    __builder2.OpenElement(340, "span");
+                    __builder2.AddContent(341, category.Key);
+                    __builder2.CloseElement();
+                    __builder2.AddContent(342, " ");
+                    __builder2.OpenElement(343, "strong");
+                    __builder2.AddContent(344, category.Value);
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                }
+
+                __builder2.CloseElement();
+
+                // The T-shirt panel is shown only when at least one entry has a size. It
+                // is ordered by key, so sizes group under their category name.
+                if (tshirtDict.Count > 0)
+                {
+                    __builder2.OpenElement(345, "h3");
+                    __builder2.AddAttribute(346, "class", "mt-4");
+                    __builder2.AddContent(347, L["T-shirts:"]);
+                    __builder2.CloseElement();
+                    __builder2.AddMarkupContent(348, "\r\n                            ");
+                    __builder2.OpenElement(349, "ul");
+                    __builder2.AddAttribute(350, "class", "bt-list");
+
+                    foreach (var tshirt in tshirtDict.OrderBy(t => t.Key))
+                    {
+                        __builder2.OpenElement(351, "li");
+                        __builder2.OpenElement(352, "span");
+                        __builder2.AddContent(353, tshirt.Key);
+                        __builder2.CloseElement();
+                        __builder2.AddContent(354, " ");
+                        __builder2.OpenElement(355, "strong");
+                        __builder2.AddContent(356, tshirt.Value);
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                    }
+
+                    __builder2.CloseElement();
+                }
+
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(357, "\r\n                    ");
+                __builder2.OpenElement(358, "div");
+                __builder2.AddAttribute(359, "class", "bt-panel bt-cut");
+                __builder2.OpenElement(360, "h3");
+                __builder2.AddContent(361, L["Throwers by country:"]);
+                __builder2.CloseElement();
+                __builder2.AddMarkupContent(362, "\r\n                        ");
+                __builder2.OpenElement(363, "ul");
+                __builder2.AddAttribute(364, "class", "bt-list");
+
+                // Countries are ordered from most to fewest entries.
+                foreach (var item in countryParticipants.OrderByDescending(p => p.Value))
+                {
+                    __builder2.OpenElement(365, "li");
+                    __builder2.OpenElement(366, "span");
+                    __builder2.AddAttribute(367, "class", "bt-nat");
+                    __builder2.OpenComponent<Flag>(368);
+                    __builder2.AddComponentParameter(369, "Code", item.Key);
+                    __builder2.CloseComponent();
+                    __builder2.AddContent(370, " ");
+                    __builder2.AddContent(371, item.Key);
+                    __builder2.CloseElement();
+                    __builder2.AddContent(372, " ");
+                    __builder2.OpenElement(373, "strong");
+                    __builder2.AddContent(374, item.Value);
+                    __builder2.CloseElement();
+                    __builder2.CloseElement();
+                }
+
+                __builder2.CloseElement();
+                __builder2.CloseElement();
+                __builder2.CloseElement();
             }
-            // The summary panels render whether or not the list is empty.
-            __builder2.OpenElement(330, "div");
-            __builder2.AddAttribute(331, "class", "bt-grid bt-grid--2");
-            __builder2.OpenElement(332, "div");
-            __builder2.AddAttribute(333, "class", "bt-panel bt-cut");
-            __builder2.OpenElement(334, "h3");
-            __builder2.AddContent(335, 
-L["Categories"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(336, "\r\n                        ");
-            __builder2.OpenElement(337, "ul");
-            __builder2.AddAttribute(338, "class", "bt-list");
-            
-#nullable restore
-#line 220 "ThrowersList.razor"
-                         // Lists every category with its count in the order the dictionary yields,
-                         // which for a freshly filled dictionary with no removals is the order
-                         // CategoryService returned.
-                         foreach (var category in categoriesDict)
-                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(339, "li");
-            __builder2.OpenElement(340, "span");
-            __builder2.AddContent(341, 
-#nullable restore
-#line 222 "ThrowersList.razor"
-                                         category.Key
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddContent(342, " ");
-            __builder2.OpenElement(343, "strong");
-            __builder2.AddContent(344, 
-#nullable restore
-#line 222 "ThrowersList.razor"
-                                                                    category.Value
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 223 "ThrowersList.razor"
-                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 225 "ThrowersList.razor"
-                         // The T-shirt panel is shown only when at least one entry has a size. It
-                         // is ordered by key, so sizes group under their category name.
-                         if (tshirtDict.Count > 0)
-                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(345, "h3");
-            __builder2.AddAttribute(346, "class", "mt-4");
-            __builder2.AddContent(347, 
-L["T-shirts:"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(348, "\r\n                            ");
-            __builder2.OpenElement(349, "ul");
-            __builder2.AddAttribute(350, "class", "bt-list");
-            
-#nullable restore
-#line 228 "ThrowersList.razor"
-                             foreach (var tshirt in tshirtDict.OrderBy(t => t.Key))
-                            {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(351, "li");
-            __builder2.OpenElement(352, "span");
-            __builder2.AddContent(353, 
-#nullable restore
-#line 230 "ThrowersList.razor"
-                                             tshirt.Key
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddContent(354, " ");
-            __builder2.OpenElement(355, "strong");
-            __builder2.AddContent(356, 
-#nullable restore
-#line 230 "ThrowersList.razor"
-                                                                 tshirt.Value
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 231 "ThrowersList.razor"
-                            }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 233 "ThrowersList.razor"
-                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(357, "\r\n                    ");
-            __builder2.OpenElement(358, "div");
-            __builder2.AddAttribute(359, "class", "bt-panel bt-cut");
-            __builder2.OpenElement(360, "h3");
-            __builder2.AddContent(361, 
-L["Throwers by country:"]
-            );
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(362, "\r\n                        ");
-            __builder2.OpenElement(363, "ul");
-            __builder2.AddAttribute(364, "class", "bt-list");
-            
-#nullable restore
-#line 237 "ThrowersList.razor"
-                         // Countries are ordered from most to fewest entries.
-                         foreach (var item in countryParticipants.OrderByDescending(p => p.Value))
-                        {
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.OpenElement(365, "li");
-            __builder2.OpenElement(366, "span");
-            __builder2.AddAttribute(367, "class", "bt-nat");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.Flag>(368);
-            __builder2.AddComponentParameter(369, "Code", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-#nullable restore
-#line 239 "ThrowersList.razor"
-                                                      item.Key
-
-#line default
-#line hidden
-#nullable disable
-            ));
-            __builder2.CloseComponent();
-            __builder2.AddContent(370, " ");
-            __builder2.AddContent(371, 
-#nullable restore
-#line 239 "ThrowersList.razor"
-                                                                            item.Key
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.AddContent(372, " ");
-            __builder2.OpenElement(373, "strong");
-            __builder2.AddContent(374, 
-#nullable restore
-#line 239 "ThrowersList.razor"
-                                                                                              item.Value
-
-#line default
-#line hidden
-#nullable disable
-            );
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 240 "ThrowersList.razor"
-                        }
-
-#line default
-#line hidden
-#nullable disable
-
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            
-#nullable restore
-#line 245 "ThrowersList.razor"
-        }
-
-#line default
-#line hidden
-#nullable disable
-
-        }
-        ));
+        }));
         // Users without either role see the page title, a header and the NotSignedIn component,
         // with none of the list.
-        __builder.AddAttribute(375, "NotAuthorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.PageHeader>(376);
-            __builder2.AddComponentParameter(377, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(
-L["Throwers"]
-            ));
+        __builder.AddAttribute(375, "NotAuthorized", (RenderFragment<AuthenticationState>)((context) => (__builder2) =>
+        {
+            __builder2.OpenComponent<PageHeader>(376);
+            __builder2.AddComponentParameter(377, "Title", L["Throwers"].Value);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(378, "\r\n        ");
-            __builder2.OpenComponent<global::CompetitionManager.Components.Shared.NotSignedIn>(379);
+            __builder2.OpenComponent<NotSignedIn>(379);
             __builder2.CloseComponent();
-        }
-        ));
+        }));
         __builder.CloseComponent();
     }
     /// <summary>
