@@ -86,7 +86,7 @@ public class ResultsListStatic : CompetitionPageBase
       __builder.CloseComponent();
       __builder.AddContent(43, " ");
       // The label names the action a click performs, so the full list offers "Show top 10".
-      __builder.AddContent(44, showingAll ? string.Format(L["Show top {0}"], TopCount) : (string)L["Show all"]);
+      __builder.AddContent(44, showingAll ? string.Format(L["Show top {0}"], TopCount) : L["Show all"].Value);
       __builder.CloseElement();
     }
     __builder.OpenElement(45, "button");
@@ -96,7 +96,7 @@ public class ResultsListStatic : CompetitionPageBase
     __builder.AddComponentParameter(49, "Name", "pdf");
     __builder.CloseComponent();
     __builder.AddContent(50, " ");
-    __builder.AddContent(51, (string)L["Export to PDF"]);
+    __builder.AddContent(51, L["Export to PDF"].Value);
     __builder.CloseElement();
     __builder.CloseElement();
     __builder.CloseElement();
@@ -158,7 +158,7 @@ public class ResultsListStatic : CompetitionPageBase
     __builder.OpenComponent<PageTitle>(0);
     __builder.AddAttribute(1, "ChildContent", (RenderFragment)(pageTitle =>
     {
-      pageTitle.AddContent(2, (string)L["Results"]);
+      pageTitle.AddContent(2, L["Results"].Value);
       pageTitle.AddMarkupContent(3, " · ");
       pageTitle.AddContent(4, competitionName);
     }));
@@ -167,7 +167,7 @@ public class ResultsListStatic : CompetitionPageBase
 
     __builder.OpenComponent<PageHeader>(6);
     __builder.AddComponentParameter(7, "Tag", competitionName);
-    __builder.AddComponentParameter(8, "Title", (string)L["Results"]);
+    __builder.AddComponentParameter(8, "Title", L["Results"].Value);
     __builder.AddAttribute(9, "Actions", (RenderFragment)(actions =>
     {
       actions.OpenComponent<LiveUpdates>(10);
@@ -191,7 +191,7 @@ public class ResultsListStatic : CompetitionPageBase
     {
       __builder.OpenComponent<EmptyState>(15);
       __builder.AddComponentParameter(16, "IconName", "knife");
-      __builder.AddComponentParameter(17, "Title", (string)L["No disciplines yet."]);
+      __builder.AddComponentParameter(17, "Title", L["No disciplines yet."].Value);
       __builder.CloseComponent();
       return;
     }
@@ -199,7 +199,7 @@ public class ResultsListStatic : CompetitionPageBase
     {
       __builder.OpenComponent<EmptyState>(18);
       __builder.AddComponentParameter(19, "IconName", "users");
-      __builder.AddComponentParameter(20, "Title", (string)L["No throwers registered yet."]);
+      __builder.AddComponentParameter(20, "Title", L["No throwers registered yet."].Value);
       __builder.CloseComponent();
       return;
     }
