@@ -60,7 +60,7 @@ public class DisciplineEditModal : ComponentBase
         builder.OpenComponent<Modal>(0);
         builder.AddComponentParameter(1, "IsOpen", IsOpen);
         builder.AddComponentParameter(2, "Title",
-            (string)(_discipline.Id == 0 ? L["Add New Discipline"] : L["Edit Discipline"]));
+            (_discipline.Id == 0 ? L["Add New Discipline"] : L["Edit Discipline"]).Value);
         // The modal's own close action goes through Close, so OnClose fires the same way as for
         // the Cancel button.
         builder.AddComponentParameter(3, "OnClose", EventCallback.Factory.Create(this, Close));
@@ -115,7 +115,7 @@ public class DisciplineEditModal : ComponentBase
         builder.AddAttribute(24, "class", "bt-field");
         builder.OpenElement(25, "label");
         builder.AddAttribute(26, "for", "discipline-definition");
-        builder.AddContent(27, (string)L["Discipline from the catalog"]);
+        builder.AddContent(27, L["Discipline from the catalog"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(28, "\r\n                ");
         builder.OpenElement(29, "select");
@@ -127,7 +127,7 @@ public class DisciplineEditModal : ComponentBase
         builder.OpenElement(33, "option");
         // "-1" matches the nothing-chosen sentinel, which HandleValidSubmit rejects.
         builder.AddAttribute(34, "value", "-1");
-        builder.AddContent(35, (string)L["Choose a discipline"]);
+        builder.AddContent(35, L["Choose a discipline"].Value);
         builder.CloseElement();
         foreach (var group in groups)
         {
@@ -148,13 +148,13 @@ public class DisciplineEditModal : ComponentBase
         // The value 0 selects the new-catalog-entry branch, which reveals the group select below.
         builder.AddAttribute(42, "value", "0");
         builder.AddContent(43, "+ ");
-        builder.AddContent(44, (string)L["New discipline in the catalog"]);
+        builder.AddContent(44, L["New discipline in the catalog"].Value);
         builder.CloseElement();
         builder.CloseElement();
         builder.AddMarkupContent(45, "\r\n                ");
         builder.OpenElement(46, "span");
         builder.AddAttribute(47, "class", "bt-field-hint");
-        builder.AddContent(48, (string)L["The same discipline in every competition, so its results can be compared over time."]);
+        builder.AddContent(48, L["The same discipline in every competition, so its results can be compared over time."].Value);
         builder.CloseElement();
         builder.CloseElement();
 
@@ -167,7 +167,7 @@ public class DisciplineEditModal : ComponentBase
             builder.AddAttribute(50, "class", "bt-field");
             builder.OpenElement(51, "label");
             builder.AddAttribute(52, "for", "discipline-group");
-            builder.AddContent(53, (string)L["Discipline group"]);
+            builder.AddContent(53, L["Discipline group"].Value);
             builder.CloseElement();
             builder.AddMarkupContent(54, "\r\n                    ");
             builder.OpenElement(55, "select");
@@ -201,7 +201,7 @@ public class DisciplineEditModal : ComponentBase
         builder.AddAttribute(66, "class", "bt-field");
         builder.OpenElement(67, "label");
         builder.AddAttribute(68, "for", "discipline-name");
-        builder.AddContent(69, (string)L["Name"]);
+        builder.AddContent(69, L["Name"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(70, "\r\n                ");
         // InputText gets Value, ValueChanged and ValueExpression by hand, as @bind-Value would
@@ -219,7 +219,7 @@ public class DisciplineEditModal : ComponentBase
         {
             builder.OpenElement(76, "span");
             builder.AddAttribute(77, "class", "bt-field-hint");
-            builder.AddContent(78, (string)L["Name of the discipline in this competition."]);
+            builder.AddContent(78, L["Name of the discipline in this competition."].Value);
             builder.CloseElement();
         }
         builder.CloseElement();
@@ -229,7 +229,7 @@ public class DisciplineEditModal : ComponentBase
         builder.OpenElement(80, "fieldset");
         builder.AddAttribute(81, "class", "bt-fieldset");
         builder.OpenElement(82, "legend");
-        builder.AddContent(83, (string)L["Scoring rules"]);
+        builder.AddContent(83, L["Scoring rules"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(84, "\r\n                ");
         builder.OpenElement(85, "div");
@@ -249,10 +249,10 @@ public class DisciplineEditModal : ComponentBase
         builder.CloseComponent();
         builder.AddMarkupContent(95, "\r\n                        ");
         builder.OpenElement(96, "span");
-        builder.AddContent(97, (string)L["Men and women separately"]);
+        builder.AddContent(97, L["Men and women separately"].Value);
         builder.OpenElement(98, "span");
         builder.AddAttribute(99, "class", "bt-field-hint");
-        builder.AddContent(100, (string)L["Separate ranking and medals for men and women in each category."]);
+        builder.AddContent(100, L["Separate ranking and medals for men and women in each category."].Value);
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
@@ -270,10 +270,10 @@ public class DisciplineEditModal : ComponentBase
         builder.CloseComponent();
         builder.AddMarkupContent(110, "\r\n                        ");
         builder.OpenElement(111, "span");
-        builder.AddContent(112, (string)L["Has Positions Instead of Points"]);
+        builder.AddContent(112, L["Has Positions Instead of Points"].Value);
         builder.OpenElement(113, "span");
         builder.AddAttribute(114, "class", "bt-field-hint");
-        builder.AddContent(115, (string)L["Lower value is better (e.g. placement in a duel)."]);
+        builder.AddContent(115, L["Lower value is better (e.g. placement in a duel)."].Value);
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
@@ -291,10 +291,10 @@ public class DisciplineEditModal : ComponentBase
         builder.CloseComponent();
         builder.AddMarkupContent(125, "\r\n                        ");
         builder.OpenElement(126, "span");
-        builder.AddContent(127, (string)L["Has Decimal Points"]);
+        builder.AddContent(127, L["Has Decimal Points"].Value);
         builder.OpenElement(128, "span");
         builder.AddAttribute(129, "class", "bt-field-hint");
-        builder.AddContent(130, (string)L["Allows values like 12.35 (e.g. long distance in metres)."]);
+        builder.AddContent(130, L["Allows values like 12.35 (e.g. long distance in metres)."].Value);
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
@@ -312,7 +312,7 @@ public class DisciplineEditModal : ComponentBase
         builder.AddAttribute(135, "type", "button");
         builder.AddAttribute(136, "class", "btn btn-secondary");
         builder.AddAttribute(137, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-        builder.AddContent(138, (string)L["Cancel"]);
+        builder.AddContent(138, L["Cancel"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(139, "\r\n            ");
         builder.OpenElement(140, "button");
@@ -323,7 +323,7 @@ public class DisciplineEditModal : ComponentBase
         builder.AddComponentParameter(144, "Name", "check");
         builder.CloseComponent();
         builder.AddContent(145, " ");
-        builder.AddContent(146, (string)L["Save changes"]);
+        builder.AddContent(146, L["Save changes"].Value);
         builder.CloseElement();
         builder.CloseElement();
     }

@@ -151,7 +151,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddComponentParameter(1, "IsOpen", IsOpen);
         // Uses the same Id test as HandleValidSubmit: Id 0 gives the add title, any other Id the
         // edit title.
-        builder.AddComponentParameter(2, "Title", _thrower.Id == 0 ? (string)L["Add New Thrower"] : (string)L["Edit Thrower"]);
+        builder.AddComponentParameter(2, "Title", _thrower.Id == 0 ? L["Add New Thrower"].Value : L["Edit Thrower"].Value);
         builder.AddComponentParameter(3, "Eyebrow", _thrower.Code);
         builder.AddComponentParameter(4, "OnClose", EventCallback.Factory.Create(this, new Func<Task>(Close)));
         builder.AddAttribute(5, "ChildContent", (RenderFragment)RenderForm);
@@ -191,7 +191,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(19, "class", "bt-field");
         builder.OpenElement(20, "label");
         builder.AddAttribute(21, "for", "person-name");
-        builder.AddContent(22, (string)L["Name"]);
+        builder.AddContent(22, L["Name"].Value);
         builder.AddContent(23, " *");
         builder.CloseElement();
         builder.OpenComponent<InputText>(25);
@@ -213,7 +213,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(35, "class", "bt-field");
         builder.OpenElement(36, "label");
         builder.AddAttribute(37, "for", "person-surname");
-        builder.AddContent(38, (string)L["Surname"]);
+        builder.AddContent(38, L["Surname"].Value);
         builder.AddContent(39, " *");
         builder.CloseElement();
         builder.OpenComponent<InputText>(41);
@@ -232,7 +232,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(51, "class", "bt-field");
         builder.OpenElement(52, "label");
         builder.AddAttribute(53, "for", "person-nickname");
-        builder.AddContent(54, (string)L["Nickname"]);
+        builder.AddContent(54, L["Nickname"].Value);
         builder.CloseElement();
         builder.OpenComponent<InputText>(56);
         builder.AddComponentParameter(57, "id", "person-nickname");
@@ -247,7 +247,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(63, "class", "bt-field");
         builder.OpenElement(64, "label");
         builder.AddAttribute(65, "for", "person-nationality");
-        builder.AddContent(66, (string)L["Nationality"]);
+        builder.AddContent(66, L["Nationality"].Value);
         builder.AddContent(67, " *");
         builder.CloseElement();
         builder.OpenComponent<InputSelect<string>>(69);
@@ -276,7 +276,7 @@ public class ThrowerPersonModal : ComponentBase
         {
             builder.OpenElement(79, "span");
             builder.AddAttribute(80, "class", "bt-field-hint");
-            builder.AddContent(81, (string)L["The code of the thrower starts with the country code (CZ0001)."]);
+            builder.AddContent(81, L["The code of the thrower starts with the country code (CZ0001)."].Value);
             builder.CloseElement();
         }
         builder.CloseElement();
@@ -286,7 +286,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(84, "class", "bt-field");
         builder.OpenElement(85, "label");
         builder.AddAttribute(86, "for", "person-gender");
-        builder.AddContent(87, (string)L["Gender"]);
+        builder.AddContent(87, L["Gender"].Value);
         builder.AddContent(88, " *");
         builder.CloseElement();
         builder.OpenComponent<InputSelect<Gender?>>(90);
@@ -303,17 +303,17 @@ public class ThrowerPersonModal : ComponentBase
             // The enum value is rendered as its name, which InputSelect parses back into Gender
             // when the user picks it.
             options.AddAttribute(98, "value", Gender.Male);
-            options.AddContent(99, (string)L["Male"]);
+            options.AddContent(99, L["Male"].Value);
             options.CloseElement();
             options.OpenElement(101, "option");
             options.AddAttribute(102, "value", Gender.Female);
-            options.AddContent(103, (string)L["Female"]);
+            options.AddContent(103, L["Female"].Value);
             options.CloseElement();
         }));
         builder.CloseComponent();
         builder.OpenElement(105, "span");
         builder.AddAttribute(106, "class", "bt-field-hint");
-        builder.AddContent(107, (string)L["Men and women are ranked separately in some disciplines."]);
+        builder.AddContent(107, L["Men and women are ranked separately in some disciplines."].Value);
         builder.CloseElement();
         builder.CloseElement();
 
@@ -322,7 +322,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(110, "class", "bt-field");
         builder.OpenElement(111, "label");
         builder.AddAttribute(112, "for", "person-club");
-        builder.AddContent(113, (string)L["Club Name"]);
+        builder.AddContent(113, L["Club Name"].Value);
         builder.CloseElement();
         builder.OpenComponent<InputText>(115);
         builder.AddComponentParameter(116, "id", "person-club");
@@ -337,7 +337,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(122, "class", "bt-field");
         builder.OpenElement(123, "label");
         builder.AddAttribute(124, "for", "person-email");
-        builder.AddContent(125, (string)L["Email"]);
+        builder.AddContent(125, L["Email"].Value);
         builder.CloseElement();
         builder.OpenComponent<InputText>(127);
         builder.AddComponentParameter(128, "id", "person-email");
@@ -382,7 +382,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddAttribute(148, "type", "button");
         builder.AddAttribute(149, "class", "btn btn-secondary");
         builder.AddAttribute(150, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Close)));
-        builder.AddContent(151, (string)L["Cancel"]);
+        builder.AddContent(151, L["Cancel"].Value);
         builder.CloseElement();
         builder.OpenElement(153, "button");
         // As a submit button inside EditForm, it triggers validation and then, when validation
@@ -394,7 +394,7 @@ public class ThrowerPersonModal : ComponentBase
         builder.AddComponentParameter(158, "Name", "check");
         builder.CloseComponent();
         builder.AddContent(159, " ");
-        builder.AddContent(160, (string)L["Save changes"]);
+        builder.AddContent(160, L["Save changes"].Value);
         builder.CloseElement();
         builder.CloseElement();
     }
